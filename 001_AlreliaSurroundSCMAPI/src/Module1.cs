@@ -8,6 +8,11 @@ using System.Security;
 
 internal partial class Module1
 {
+    /// <summary>
+    /// The SCM server's native client library.
+    /// </summary>
+    internal const string SSCMClientLibrary = "sscmapi.dll";
+
     [DllImport("KERNEL32.dll", EntryPoint = "DecodePointer")]
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
     [SecurityCritical]
@@ -38,6 +43,7 @@ internal partial class Module1
     int* p7
     );
     
+    [DllImport(SSCMClientLibrary)]
     [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     unsafe extern internal static void* AllocateMemory(
@@ -56,12 +62,14 @@ internal partial class Module1
     int p5
     );
     
+    [DllImport(SSCMClientLibrary)]
     [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     unsafe extern internal static void delete(
     void* p0
     );
     
+    [DllImport(SSCMClientLibrary)]
     [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     unsafe extern internal static void* @new(
@@ -427,6 +435,7 @@ internal partial class Module1
     int p4
     );
     
+    [DllImport(SSCMClientLibrary)]
     [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     unsafe extern internal static sbyte* sscm_get_last_error(
@@ -752,6 +761,7 @@ internal partial class Module1
     int p6
     );
     
+    [DllImport(SSCMClientLibrary)]
     [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     unsafe extern internal static int sscm_connect_rsa(
@@ -806,6 +816,7 @@ internal partial class Module1
     int p6
     );
     
+    [DllImport(SSCMClientLibrary)]
     [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     unsafe extern internal static void sscm_free_string(
@@ -1104,6 +1115,7 @@ internal partial class Module1
     sbyte* p2
     );
     
+    [DllImport(SSCMClientLibrary)]
     [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     unsafe extern internal static void FreeMemory(
@@ -1199,6 +1211,24 @@ internal partial class Module1
             FreeMemory(dst);
             
             return ret;
+        }
+    }
+    
+    /// <summary>
+    /// Converts a managed string to a NUL-terminated UTF-8 native string, which the caller
+    /// releases with FreeMemory. A null string yields a null pointer.
+    /// </summary>
+    internal unsafe static sbyte* Utf8FromManagedString(string src)
+    {
+        if(src == null) {
+            return null;
+        }
+        fixed(char* wide = src) {
+            // The first pass measures, the NUL included, as ManagedStringFromUtf8's does.
+            int l = WideCharToMultiByte(65001u, 0u, (ushort*)wide, -1, ((sbyte*)0), 0, ((sbyte*)0), ((int*)0));
+            sbyte* dst = (sbyte*)AllocateMemory((ulong)l);
+            WideCharToMultiByte(65001u, 0u, (ushort*)wide, -1, dst, l, ((sbyte*)0), ((int*)0));
+            return dst;
         }
     }
     

@@ -16,6 +16,35 @@ namespace Alrelia.SurroundSCM.API
 
 
         /// <summary>
+        /// Logs in to the server. The strings go to the native library as UTF-8, and the cookie
+        /// that the server issues is kept in the managed context.
+        /// </summary>
+        public static SSCMResult Connect(string host, uint port, string rsaKey, string username, string password, out SSCMContext context)
+        {
+            context = new SSCMContext();
+            int result;
+            unsafe
+            {
+                sbyte* umHost = Module1.Utf8FromManagedString(host);
+                sbyte* umRsaKey = Module1.Utf8FromManagedString(rsaKey);
+                sbyte* umUsername = Module1.Utf8FromManagedString(username);
+                sbyte* umPassword = Module1.Utf8FromManagedString(password);
+                UnmanagedInterface.SSCMContext* umContext = (UnmanagedInterface.SSCMContext*)Module1.@new((ulong)sizeof(UnmanagedInterface.SSCMContext));
+
+                result = Module1.sscm_connect_rsa(umHost, port, umRsaKey, umUsername, umPassword, umContext);
+                context.cookie = umContext->cookie;
+
+                Module1.delete((void*)umContext);
+                Module1.FreeMemory(umHost);
+                Module1.FreeMemory(umRsaKey);
+                Module1.FreeMemory(umUsername);
+                Module1.FreeMemory(umPassword);
+            }
+            return new SSCMResult(result);
+        }
+
+
+        /// <summary>
         /// Releases an unmanaged options block through the native delete. A null pointer is
         /// skipped, so cleanup on a failure path is always allowed.
         /// </summary>
@@ -23,7 +52,7 @@ namespace Alrelia.SurroundSCM.API
         {
             if (src != null)
             {
-                NativeMethods.delete((void*)src);
+                Module1.delete((void*)src);
             }
         }
 
@@ -32,7 +61,7 @@ namespace Alrelia.SurroundSCM.API
         {
             if (src != null)
             {
-                NativeMethods.delete((void*)src);
+                Module1.delete((void*)src);
             }
         }
 
@@ -41,7 +70,7 @@ namespace Alrelia.SurroundSCM.API
         {
             if (src != null)
             {
-                NativeMethods.delete((void*)src);
+                Module1.delete((void*)src);
             }
         }
 
@@ -55,11 +84,11 @@ namespace Alrelia.SurroundSCM.API
             string result;
             unsafe
             {
-                sbyte* t = NativeMethods.sscm_get_last_error(lastError.GetErrorCode());
-                string message = NativeMethods.ToManagedString(t);
+                sbyte* t = Module1.sscm_get_last_error(lastError.GetErrorCode());
+                string message = Module1.ManagedStringFromUtf8(t);
                 // The native string is freed here, so the pointer must not be used after this
                 // line.
-                NativeMethods.sscm_free_string(t);
+                Module1.sscm_free_string(t);
                 result = message;
             }
             return result;
