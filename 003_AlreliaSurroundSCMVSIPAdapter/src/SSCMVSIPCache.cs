@@ -10,6 +10,7 @@ using Microsoft.VisualStudio.OLE.Interop;
 using Microsoft.VisualStudio.Shell;
 using System.Windows.Forms;
 using System.Text;
+using Microsoft.VisualStudio;
 
 namespace Alrelia.SurroundSCM.VSIPAdapter
 {

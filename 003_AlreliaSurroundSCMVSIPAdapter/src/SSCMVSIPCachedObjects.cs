@@ -890,8 +890,8 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                 {
                     // Group nodes compare equal to everything by name, so name sorting orders only
                     // non-group rows.
-                    if ((node1.Type != Aga.Controls.Tree.NodeControls.NodeIcon.ItemGroupType.Group) &&
-                        (node2.Type != Aga.Controls.Tree.NodeControls.NodeIcon.ItemGroupType.Group))
+                    if ((node1.Type != SSCMVSIPNode.NodeType.Folder) &&
+                        (node2.Type != SSCMVSIPNode.NodeType.Folder))
                     {
                         // String.Compare here uses the current culture and is case-sensitive.
                         result = String.Compare(node1.Text, node2.Text);

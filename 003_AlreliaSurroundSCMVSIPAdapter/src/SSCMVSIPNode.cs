@@ -13,7 +13,8 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
         {
             Root,
             Folder,
-            Leaf
+            Leaf,
+            Project
         }
 
         private NodeType _type;

@@ -379,7 +379,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                             if (projFolder.HasChildLeafs() == true)
                             {
                                 projFolder.IsChecked = true;
-                                projFolder.Image = global::VSPackage.Folder.ToBitmap();
+                                projFolder.Image = VSPackage.Folder.ToBitmap();
                                 root.Nodes.Add(projFolder);
                             }
                         }

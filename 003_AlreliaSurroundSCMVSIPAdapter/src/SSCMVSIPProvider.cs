@@ -9,6 +9,9 @@ using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Interop;
 using System.Threading.Tasks;
 using System.Threading;
+using System.ComponentModel.Design;
+using Microsoft.VisualStudio;
+using Microsoft.VisualStudio.OLE.Interop;
 
 namespace Alrelia.SurroundSCM.VSIPAdapter
 {
@@ -3946,7 +3949,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 				EnvDTE.Window win = dte.MainWindow;
 				if (win != null)
 				{
-					val = new IntPtr(win.HWnd);
+					val = win.HWnd;
 				}
 			}
 			return val;

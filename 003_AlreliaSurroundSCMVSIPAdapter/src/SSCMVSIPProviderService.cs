@@ -91,17 +91,17 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 		public void Dispose()
 		{
 			// Each cookie is reset to NIL after unadvising, so a second Dispose call does nothing.
-			if (this._vsSolutionEventsCookie != (uint)VSConstants.VSCOOKIE.NIL)
+			if (this._vsSolutionEventsCookie != (uint)VSConstants.VSCOOKIE_NIL)
 			{
 				IVsSolution solution = _provider.GetSolution();
 				solution.UnadviseSolutionEvents(this._vsSolutionEventsCookie);
-				this._vsSolutionEventsCookie = (uint)VSConstants.VSCOOKIE.NIL;
+				this._vsSolutionEventsCookie = (uint)VSConstants.VSCOOKIE_NIL;
 			}
-			if (this._tpdTrackProjectDocumentsCookie != (uint)VSConstants.VSCOOKIE.NIL)
+			if (this._tpdTrackProjectDocumentsCookie != (uint)VSConstants.VSCOOKIE_NIL)
 			{
 				IVsTrackProjectDocuments2 trackProjDocs = _provider.GetTrackProjectDocuments();
 				trackProjDocs.UnadviseTrackProjectDocumentsEvents(this._tpdTrackProjectDocumentsCookie);
-				this._tpdTrackProjectDocumentsCookie = (uint)VSConstants.VSCOOKIE.NIL;
+				this._tpdTrackProjectDocumentsCookie = (uint)VSConstants.VSCOOKIE_NIL;
 			}
 		}
 
@@ -2774,7 +2774,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
     {
         try
         {
-            _provider.UpdatePendingChangesToolWindow();
+            _provider.UpdatePendingChangesToolWindow(false);
         }
         catch (Exception ex)
         {
