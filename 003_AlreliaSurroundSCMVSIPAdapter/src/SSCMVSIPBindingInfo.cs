@@ -12,6 +12,14 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 		private Dictionary<string, SSCMVSIPProjectBinding> _bindings =
 			new Dictionary<string, SSCMVSIPProjectBinding>(StringComparer.OrdinalIgnoreCase);
 
+		/// <summary>
+		/// Every binding, the solution's first.
+		/// </summary>
+		public ICollection<SSCMVSIPProjectBinding> Bindings
+		{
+			get { return _bindings.Values; }
+		}
+
 		public void Clear()
 		{
 			_bindings.Clear();
