@@ -1,0 +1,80 @@
+// Visual Studio host stand-in (see Program.cs): answers the message boxes and dialogs that the
+// package shows, so that a run can go unattended. Each one is printed with its text, then its
+// button is pressed: the next --answer given, else its default button. A dialog with a comment
+// box gets the --comment given.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+
+namespace VSHost
+{
+    public static class Dialogs
+    {
+        private static readonly Queue<string> _answers = new Queue<string>();
+        private static readonly HashSet<Form> _handled = new HashSet<Form>();
+        private static Timer _timer;
+
+        public static string Comment { get; set; }
+
+        public static void Answer(string button) { _answers.Enqueue(button); }
+
+        public static void Start()
+        {
+            _timer = new Timer();
+            _timer.Interval = 100;
+            _timer.Tick += delegate { Scan(); };
+            _timer.Start();
+        }
+
+        private static void Scan()
+        {
+            foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+            {
+                if (!form.Modal || !form.Visible || _handled.Contains(form))
+                    continue;
+                _handled.Add(form);
+                Handle(form);
+            }
+            _handled.RemoveWhere(f => f.IsDisposed || !f.Visible);
+        }
+
+        private static void Handle(Form form)
+        {
+            FieldInfo message = form.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
+            List<Control> controls = All(form).ToList();
+            string text = message != null ? (string)message.GetValue(form)
+                : string.Join(" ", controls.OfType<Label>().Where(l => l.Visible).Select(l => l.Text));
+            Program.Print(message != null ? "[message box] " : "[dialog] ", form.Text + ": " + text);
+            foreach (ListView list in controls.OfType<ListView>())
+                foreach (ListViewItem item in list.Items)
+                    Program.Print("[dialog]   ", (list.CheckBoxes ? (item.Checked ? "[x] " : "[ ] ") : "")
+                        + string.Join("  ", item.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text)));
+            TextBox comment = controls.OfType<TextBox>().FirstOrDefault(t => t.Name == "_textBoxComments");
+            if (comment != null && comment.Visible && Comment != null)
+                comment.Text = Comment;
+
+            string answer = _answers.Count > 0 ? _answers.Dequeue() : null;
+            IButtonControl button = answer == null ? form.AcceptButton
+                : controls.OfType<Button>().FirstOrDefault(b => b.Text.Replace("&", "").Equals(answer, StringComparison.OrdinalIgnoreCase));
+            if (button == null && answer != null && answer.Equals("Cancel", StringComparison.OrdinalIgnoreCase))
+                button = form.CancelButton;
+            if (button == null)
+                button = controls.OfType<Button>().FirstOrDefault();
+            Program.Print("[dialog] ", "pressed " + (button != null ? ((Control)button).Text.Replace("&", "") : "nothing"));
+            if (button != null)
+                form.BeginInvoke((MethodInvoker)button.PerformClick);
+        }
+
+        private static IEnumerable<Control> All(Control parent)
+        {
+            foreach (Control child in parent.Controls)
+            {
+                yield return child;
+                foreach (Control grandchild in All(child))
+                    yield return grandchild;
+            }
+        }
+    }
+}
