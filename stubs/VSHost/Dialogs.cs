@@ -47,6 +47,9 @@ namespace VSHost
             string text = message != null ? (string)message.GetValue(form)
                 : string.Join(" ", controls.OfType<Label>().Where(l => l.Visible).Select(l => l.Text));
             Program.Print(message != null ? "[message box] " : "[dialog] ", form.Text + ": " + text);
+            foreach (Control choice in controls.Where(c => c.Visible && (c is CheckBox || c is ComboBox)))
+                Program.Print("[dialog]   ", choice is CheckBox ? (((CheckBox)choice).Checked ? "[x] " : "[ ] ") + choice.Text
+                    : choice.Name + ": " + choice.Text);
             foreach (ListView list in controls.OfType<ListView>())
                 foreach (ListViewItem item in list.Items)
                     Program.Print("[dialog]   ", (list.CheckBoxes ? (item.Checked ? "[x] " : "[ ] ") : "")

@@ -96,6 +96,17 @@ namespace VSHost
         public IAsyncProgressCallback GetServiceProgressCallback() { return null; }
     }
 
+    /// <summary>
+    /// Settings import: nothing is pending here.
+    /// </summary>
+    public class HostProfileLazyImportControl : HostObject
+    {
+        public HostProfileLazyImportControl()
+            : base(typeof(Microsoft.Internal.VisualStudio.Shell.Interop.IVsProfileLazyImportControl)) { }
+
+        public void CompletePendingLazyImportsForLoadedPackages() { }
+    }
+
     public class HostActivityLog : HostObject
     {
         public HostActivityLog() : base(typeof(IVsActivityLog)) { }
