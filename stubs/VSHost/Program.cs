@@ -118,7 +118,7 @@ namespace VSHost
             _services.Add(typeof(IVsUIShellOpenDocument), new HostOpenDocument().Proxy);
             _services.Add(typeof(SVsShellMonitorSelection), _selection.Proxy);
             _services.Add(typeof(SVsTrackProjectDocuments), _documents.Proxy);
-            _services.Add(typeof(Microsoft.Internal.VisualStudio.Shell.Interop.IVsProfileLazyImportControl), new HostProfileLazyImportControl().Proxy);
+            _services.Add(typeof(SVsProfileDataManager), new HostProfileLazyImportControl().Proxy);
             _solution = new HostSolution();
             _services.Add(typeof(SVsSolution), _solution.Proxy);
 

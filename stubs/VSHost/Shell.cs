@@ -97,7 +97,7 @@ namespace VSHost
     }
 
     /// <summary>
-    /// Settings import: nothing is pending here.
+    /// The profile data manager: no settings import is pending here.
     /// </summary>
     public class HostProfileLazyImportControl : HostObject
     {
