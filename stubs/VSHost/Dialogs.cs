@@ -14,6 +14,7 @@ namespace VSHost
     {
         private static readonly Queue<string> _answers = new Queue<string>();
         private static readonly HashSet<Form> _handled = new HashSet<Form>();
+        private static readonly List<Form> _answered = new List<Form>();
         private static Timer _timer;
 
         public static string Comment { get; set; }
@@ -35,9 +36,20 @@ namespace VSHost
                 if (!form.Modal || !form.Visible || _handled.Contains(form))
                     continue;
                 _handled.Add(form);
+                _answered.Add(form);
                 Handle(form);
             }
             _handled.RemoveWhere(f => f.IsDisposed || !f.Visible);
+        }
+
+        /// <summary>
+        /// Closes the windows of the dialogs answered, as the shell does when it ends, so that
+        /// none is left to the finalizer.
+        /// </summary>
+        public static void DisposeAll()
+        {
+            foreach (Form form in _answered)
+                form.Dispose();
         }
 
         private static void Handle(Form form)
@@ -50,7 +62,7 @@ namespace VSHost
             foreach (Control choice in controls.Where(c => c.Visible && (c is CheckBox || c is ComboBox)))
                 Program.Print("[dialog]   ", choice is CheckBox ? (((CheckBox)choice).Checked ? "[x] " : "[ ] ") + choice.Text
                     : choice.Name + ": " + choice.Text);
-            foreach (ListView list in controls.OfType<ListView>())
+            foreach (ListView list in controls.OfType<ListView>().Where(l => l.Visible))
                 foreach (ListViewItem item in list.Items)
                     Program.Print("[dialog]   ", (list.CheckBoxes ? (item.Checked ? "[x] " : "[ ] ") : "")
                         + string.Join("  ", item.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text)));

@@ -86,6 +86,7 @@ namespace VSHost
             Run(steps);
             if (_solution.IsOpen)
                 CloseSolution();
+            Dialogs.DisposeAll();
             return 0;
         }
 
