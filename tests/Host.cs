@@ -5,35 +5,58 @@ using System.IO;
 namespace Tests
 {
     /// <summary>
-    /// Runs the program as its README starts it: the Visual Studio host stand-in with the package,
-    /// on a copy of the demo solution, in a process of its own.
+    /// A copy of the demo solution with a server folder of its own, and runs of the program as its
+    /// README starts it (the Visual Studio host stand-in with the package) in a process of its
+    /// own. Each demo has its own home folder, so that options kept in the registry stay its own.
     /// </summary>
-    public static class Host
+    public class Demo
     {
-        public static string CopyDemo()
+        public readonly string Dir;
+        public readonly string Server;
+        private readonly string _home;
+
+        public Demo()
         {
             string source = AppDomain.CurrentDomain.BaseDirectory;
             while (!Directory.Exists(Path.Combine(source, "demo")))
                 source = Path.GetDirectoryName(source);
-            string target = Path.Combine(Path.GetTempPath(), "sscm-demo-" + Guid.NewGuid().ToString("N"));
-            foreach (string file in Directory.GetFiles(Path.Combine(source, "demo"), "*", SearchOption.AllDirectories))
+            source = Path.Combine(source, "demo");
+            string root = Path.Combine(Path.GetTempPath(), "sscm-demo-" + Guid.NewGuid().ToString("N"));
+            Dir = Path.Combine(root, "Demo");
+            Server = Path.Combine(root, "server");
+            _home = Path.Combine(root, "home");
+            foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
             {
-                string copy = Path.Combine(target, file.Substring(Path.Combine(source, "demo").Length + 1));
+                string copy = Path.Combine(Dir, file.Substring(source.Length + 1));
                 Directory.CreateDirectory(Path.GetDirectoryName(copy));
                 File.Copy(file, copy);
             }
-            return target;
+            Directory.CreateDirectory(Server);
+            Directory.CreateDirectory(_home);
         }
 
-        public static string Run(string solutionDir, params string[] steps)
+        public string FilePath(string item) { return Path.Combine(Dir, item); }
+
+        /// <summary>
+        /// A file's record on the server, for a solution added to source control.
+        /// </summary>
+        public string Record(string item) { return Path.Combine(Server, "repo/Mainline/Mainline/Demo", item); }
+
+        public void Setting(string line) { File.AppendAllText(Path.Combine(Server, "settings"), line + "\n"); }
+
+        public bool IsReadOnly(string item) { return (File.GetAttributes(FilePath(item)) & FileAttributes.ReadOnly) != 0; }
+
+        public string Run(params string[] steps)
         {
             ProcessStartInfo start = new ProcessStartInfo("mono",
                 "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VSHost.exe") + "\" \"" +
-                Path.Combine(solutionDir, "Demo.sln") + "\" " + string.Join(" ", steps));
+                Path.Combine(Dir, "Demo.sln") + "\"" + (steps.Length > 0 ? " \"" + string.Join("\" \"", steps) + "\"" : ""));
             start.UseShellExecute = false;
             start.RedirectStandardOutput = true;
             start.RedirectStandardInput = true;
             start.EnvironmentVariables["MONO_IOMAP"] = "all";
+            start.EnvironmentVariables["SSCM_SERVER_ROOT"] = Server;
+            start.EnvironmentVariables["HOME"] = _home;
             using (Process host = Process.Start(start))
             {
                 host.StandardInput.Close();

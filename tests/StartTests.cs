@@ -7,7 +7,7 @@ namespace Tests
         [Fact]
         public void HostLoadsThePackageAndOpensTheSolution()
         {
-            string output = Host.Run(Host.CopyDemo());
+            string output = new Demo().Run();
 
             Assert.Contains("[host] package loaded; source control provider registered: True", output);
             Assert.Contains("[host] provider SSCMVSIPProviderService active: True", output);

@@ -1,7 +1,8 @@
 // Visual Studio host stand-in (see Program.cs): answers the message boxes and dialogs that the
 // package shows, so that a run can go unattended. Each one is printed with its text, then its
 // button is pressed: the next --answer given, else its default button. A dialog with a comment
-// box gets the --comment given.
+// box gets the --comment given; --check=TEXT checks the check box or menu item of that text in
+// the next dialog that has one.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,6 +14,7 @@ namespace VSHost
     public static class Dialogs
     {
         private static readonly Queue<string> _answers = new Queue<string>();
+        private static readonly List<string> _checks = new List<string>();
         private static readonly HashSet<Form> _handled = new HashSet<Form>();
         private static readonly List<Form> _answered = new List<Form>();
         private static Timer _timer;
@@ -20,6 +22,11 @@ namespace VSHost
         public static string Comment { get; set; }
 
         public static void Answer(string button) { _answers.Enqueue(button); }
+
+        /// <summary>
+        /// A check box or menu item (by its text) to check in the next dialog that has it.
+        /// </summary>
+        public static void Check(string text) { _checks.Add(text); }
 
         public static void Start()
         {
@@ -66,6 +73,20 @@ namespace VSHost
                 foreach (ListViewItem item in list.Items)
                     Program.Print("[dialog]   ", (list.CheckBoxes ? (item.Checked ? "[x] " : "[ ] ") : "")
                         + string.Join("  ", item.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text)));
+            foreach (string check in _checks.ToList())
+            {
+                CheckBox box = controls.OfType<CheckBox>().FirstOrDefault(c => c.Text == check);
+                ToolStripMenuItem item = controls.OfType<ToolStrip>().SelectMany(t => MenuItems(t.Items)).FirstOrDefault(i => i.Text == check);
+                if (box != null)
+                    box.Checked = true;
+                if (item != null)
+                    item.Checked = true;
+                if (box != null || item != null)
+                {
+                    Program.Print("[dialog] ", "checked " + check);
+                    _checks.Remove(check);
+                }
+            }
             TextBox comment = controls.OfType<TextBox>().FirstOrDefault(t => t.Name == "_textBoxComments");
             if (comment != null && comment.Visible && Comment != null)
                 comment.Text = Comment;
@@ -80,6 +101,18 @@ namespace VSHost
             Program.Print("[dialog] ", "pressed " + (button != null ? ((Control)button).Text.Replace("&", "") : "nothing"));
             if (button != null)
                 form.BeginInvoke((MethodInvoker)button.PerformClick);
+        }
+
+        private static IEnumerable<ToolStripMenuItem> MenuItems(ToolStripItemCollection items)
+        {
+            foreach (ToolStripItem item in items)
+            {
+                if (item is ToolStripMenuItem)
+                    yield return (ToolStripMenuItem)item;
+                if (item is ToolStripDropDownItem)
+                    foreach (ToolStripMenuItem child in MenuItems(((ToolStripDropDownItem)item).DropDownItems))
+                        yield return child;
+            }
         }
 
         private static IEnumerable<Control> All(Control parent)

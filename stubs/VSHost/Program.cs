@@ -5,14 +5,15 @@
 // Output pane, message boxes and dialogs (answered as the run says), and after each step each
 // item's source control glyph and tooltip.
 //
-//   VSHost.exe [--answer=BUTTON] [--comment=TEXT] SOLUTION.sln [STEP [ITEM ...]] ...
+//   VSHost.exe [--answer=BUTTON] [--comment=TEXT] [--check=TEXT] SOLUTION.sln [STEP [ITEM ...]] ...
 //
 // A step is a package command, by its handler's name (ExecCheckOut) or its id (260), run on the
 // items named after it (the Solution Explorer selection: "solution", a project's name, or a
 // file's path from the solution's folder); or an action of the editor: edit FILE, save FILE,
 // add FILE, remove FILE, rename FILE NEWNAME, options [NAME=VALUE ...], close. With no step on
 // the command line, steps are read one per line from standard input. --answer queues the button
-// for the next message box or dialog; --comment is typed into the dialogs' comment box.
+// for the next message box or dialog; --comment is typed into the dialogs' comment box; --check
+// checks a check box or menu item (by its text) in the next dialog that has it.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Design;
@@ -62,7 +63,7 @@ namespace VSHost
             string solutionPath = tokens.FirstOrDefault(t => t.EndsWith(".sln", StringComparison.OrdinalIgnoreCase));
             if (solutionPath == null)
             {
-                Console.Error.WriteLine("usage: VSHost.exe [--answer=BUTTON] [--comment=TEXT] SOLUTION.sln [STEP [ITEM ...]] ...");
+                Console.Error.WriteLine("usage: VSHost.exe [--answer=BUTTON] [--comment=TEXT] [--check=TEXT] SOLUTION.sln [STEP [ITEM ...]] ...");
                 return 2;
             }
             int at = tokens.IndexOf(solutionPath);
@@ -233,6 +234,11 @@ namespace VSHost
                 if (token.StartsWith("--comment="))
                 {
                     Dialogs.Comment = token.Substring(10);
+                    continue;
+                }
+                if (token.StartsWith("--check="))
+                {
+                    Dialogs.Check(token.Substring(8));
                     continue;
                 }
                 List<string> items = new List<string>();

@@ -25,6 +25,7 @@
 #define cmdStat_SCM_FileAlreadyExists 51
 #define cmdStat_SCM_CheckinSkipped 54
 #define cmdStat_SCM_DeleteFailedFileCheckedOut 65
+#define cmdStat_NotInitialized 82
 #define cmdStat_NoWorkflowDefined 85
 #define cmdStat_SCM_RenameNotAllowedFileCheckedOut 122
 #define cmdStat_SCM_FileNotFound 163
@@ -40,6 +41,9 @@
 #define CONTEXT_MENU_ITEMS 11
 
 typedef int BOOL;
+
+/* Every call but VsipInitialize needs the session it made. */
+#define NEEDS_SESSION(s) if (!(s)) return cmdStat_NotInitialized
 
 typedef struct {
     char user[256];
@@ -79,6 +83,7 @@ int VsipResetProjectMappings(Session **context, int n, const char **names, const
 
 int VsipUninitialize(Session *s, const char *caller)
 {
+    NEEDS_SESSION(s);
     free(s);
     return cmdStat_OK;
 }
@@ -86,6 +91,7 @@ int VsipUninitialize(Session *s, const char *caller)
 /* The login window is not rebuilt: the user is the one the server folder names. */
 int VsipConnect(Session *s, void *window, char *name, char *server, BOOL forcePrompt, char *lazyLocking)
 {
+    NEEDS_SESSION(s);
     char path[4096], setting[16];
     if (!server_root())
         return cmdStat_ServerNotFound;
@@ -101,18 +107,21 @@ int VsipConnect(Session *s, void *window, char *name, char *server, BOOL forcePr
 
 int VsipDisconnect(Session *s, const char *name, const char *server)
 {
+    NEEDS_SESSION(s);
     s->connected = 0;
     return cmdStat_OK;
 }
 
 int VsipRefreshConnection(Session *s)
 {
+    NEEDS_SESSION(s);
     s->connected = server_root() != NULL;
     return s->connected ? cmdStat_OK : cmdStat_ServerNotFound;
 }
 
 int VsipGetContextMenuDefaults(Session *s, int max, int *items)
 {
+    NEEDS_SESSION(s);
     int i;
     for (i = 0; i < CONTEXT_MENU_ITEMS && i < max - 1; i++)
         items[i] = i + 1;
@@ -128,12 +137,14 @@ static int setting_flag(const char *key)
 
 int VsipIsIssuePlugInActive(Session *s, BOOL *active)
 {
+    NEEDS_SESSION(s);
     *active = setting_flag("issue_plugin");
     return cmdStat_OK;
 }
 
 int VsipIsTestTrackIntegrationEnabled(Session *s, BOOL *enabled)
 {
+    NEEDS_SESSION(s);
     *enabled = setting_flag("testtrack");
     return cmdStat_OK;
 }
@@ -142,6 +153,7 @@ int VsipIsTestTrackIntegrationEnabled(Session *s, BOOL *enabled)
 
 int VsipGetIgnoreLists(Session *s, const char *projectPath, char *files, char *folders)
 {
+    NEEDS_SESSION(s);
     server_setting("ignore_files", "", files, 256);
     server_setting("ignore_folders", "", folders, 256);
     return cmdStat_OK;
@@ -149,12 +161,14 @@ int VsipGetIgnoreLists(Session *s, const char *projectPath, char *files, char *f
 
 int VsipRefreshIgnoreFileSession(Session *s, const char *projectPath)
 {
+    NEEDS_SESSION(s);
     return cmdStat_OK;
 }
 
 /* Whether the path's name matches an ignored file pattern, or a folder on it an ignored folder. */
 int VsipShouldIgnorePath(Session *s, const char *path, char *ignore)
 {
+    NEEDS_SESSION(s);
     char file[4096], patterns[1024], *pattern, *save;
     unix_path(path, file, sizeof file);
     const char *name = strrchr(file, '/') ? strrchr(file, '/') + 1 : file;
@@ -180,6 +194,7 @@ int VsipShouldIgnorePath(Session *s, const char *path, char *ignore)
  */
 int VsipBind(Session *s, void *window, const char *path, BOOL isSolution, BOOL isWeb, char *branch, char *repo, BOOL showNew)
 {
+    NEEDS_SESSION(s);
     char file[4096], dir[4096], parent[4096], name[1024], mainline[256];
     unix_path(path, file, sizeof file);
     parent_dir(file, dir, sizeof dir);
@@ -201,6 +216,7 @@ int VsipBind(Session *s, void *window, const char *path, BOOL isSolution, BOOL i
 
 int VsipRefreshBind(Session *s, const char *path, char *branch, char *repo)
 {
+    NEEDS_SESSION(s);
     char file[4096], dir[4096];
     unix_path(path, file, sizeof file);
     parent_dir(file, dir, sizeof dir);
@@ -211,6 +227,7 @@ int VsipRefreshBind(Session *s, const char *path, char *branch, char *repo)
 
 int VsipUnbind(Session *s, const char *path)
 {
+    NEEDS_SESSION(s);
     char file[4096], dir[4096];
     unix_path(path, file, sizeof file);
     parent_dir(file, dir, sizeof dir);
@@ -220,6 +237,7 @@ int VsipUnbind(Session *s, const char *path)
 
 int VsipSetWorkingDirectory(Session *s, void *window, const char *path, const char *branch, const char *repo)
 {
+    NEEDS_SESSION(s);
     char file[4096], dir[4096];
     unix_path(path, file, sizeof file);
     parent_dir(file, dir, sizeof dir);
@@ -232,23 +250,27 @@ int VsipSetWorkingDirectory(Session *s, void *window, const char *path, const ch
 /* The options of a batch are opaque to the package, and never empty. */
 int VsipGetDefaultOptions(Session *s, char *options)
 {
+    NEEDS_SESSION(s);
     snprintf(options, 256, "default");
     return cmdStat_OK;
 }
 
 int VsipMakeOptionsValid(Session *s, void *window, const char *root, char *comment, char *options)
 {
+    NEEDS_SESSION(s);
     return cmdStat_OK;
 }
 
 int VsipBeginBatch(Session *s, const char *comment, const char *options)
 {
+    NEEDS_SESSION(s);
     snprintf(s->comment, sizeof s->comment, "%s", comment ? comment : "");
     return cmdStat_OK;
 }
 
 int VsipEndBatch(Session *s, void *window)
 {
+    NEEDS_SESSION(s);
     s->comment[0] = 0;
     return cmdStat_OK;
 }
@@ -287,6 +309,7 @@ static int check_in_file(Session *s, const char *file, const char *record, const
 int VsipBatchCommit(Session *s, void *window, const char *root, int nAdd, const char **add, int *addCodes,
                     int nCheckIn, const char **checkIn, int *checkInCodes, BOOL keepCheckedOut)
 {
+    NEEDS_SESSION(s);
     int keep = keepCheckedOut != 0;
     each_file(s, nAdd, add, addCodes, add_file, &keep);
     return each_file(s, nCheckIn, checkIn, checkInCodes, check_in_file, &keep);
@@ -295,6 +318,7 @@ int VsipBatchCommit(Session *s, void *window, const char *root, int nAdd, const 
 int VsipCheckIn(Session *s, void *window, int n, const char **files, BOOL keepCheckedOut, const char *comment,
                 const char *options, int *codes)
 {
+    NEEDS_SESSION(s);
     int keep = keepCheckedOut != 0;
     snprintf(s->comment, sizeof s->comment, "%s", comment ? comment : "");
     return each_file(s, n, files, codes, check_in_file, &keep);
@@ -329,6 +353,7 @@ static int get_file(Session *s, const char *file, const char *record, const void
 
 int VsipGet(Session *s, void *window, int n, const char **files, const char *options, int *codes, char *logText)
 {
+    NEEDS_SESSION(s);
     Log log = { logText, (size_t)256 * (n > 0 ? n : 1) };
     int result = cmdStat_OK;
     logText[0] = 0;
@@ -355,6 +380,7 @@ static int check_out_file(Session *s, const char *file, const char *record, cons
 
 int VsipCheckOut(Session *s, void *window, int n, const char **files, const char *comment, const char *options, int *codes)
 {
+    NEEDS_SESSION(s);
     return each_file(s, n, files, codes, check_out_file, NULL);
 }
 
@@ -374,6 +400,7 @@ static int undo_check_out_file(Session *s, const char *file, const char *record,
 
 int VsipUndoCheckOut(Session *s, void *window, int n, const char **files, const char *options, int *codes)
 {
+    NEEDS_SESSION(s);
     return each_file(s, n, files, codes, undo_check_out_file, NULL);
 }
 
@@ -396,6 +423,7 @@ static int file_status(Session *s, const char *file, const char *record, const v
 
 int VsipQueryInfo(Session *s, int n, const char **files, int *status)
 {
+    NEEDS_SESSION(s);
     return each_file(s, n, files, status, file_status, NULL);
 }
 
@@ -407,6 +435,7 @@ int VsipQueryInfo(Session *s, int n, const char **files, int *status)
    as they came (no state). */
 int VsipQueryStateInfo(Session *s, unsigned n, const char **files, unsigned *workflows, unsigned *states, BOOL *canOverride)
 {
+    NEEDS_SESSION(s);
     char file[4096], record[4200];
     Workflow w;
     if (!server_workflow(&w))
@@ -424,6 +453,7 @@ int VsipQueryStateInfo(Session *s, unsigned n, const char **files, unsigned *wor
 
 int VsipGetWorkflowStateCount(Session *s, unsigned workflow, unsigned *count)
 {
+    NEEDS_SESSION(s);
     Workflow w;
     if (workflow != WORKFLOW_ID || !server_workflow(&w))
         return cmdStat_NoWorkflowDefined;
@@ -441,6 +471,7 @@ static int transition_count(const Workflow *w, unsigned state)
 
 int VsipGetWorkflowStateInfos(Session *s, unsigned workflow, unsigned count, unsigned *ids, char **names, unsigned *transitions)
 {
+    NEEDS_SESSION(s);
     Workflow w;
     if (workflow != WORKFLOW_ID || !server_workflow(&w))
         return cmdStat_NoWorkflowDefined;
@@ -454,6 +485,7 @@ int VsipGetWorkflowStateInfos(Session *s, unsigned workflow, unsigned count, uns
 
 int VsipGetWorkflowStateTransitions(Session *s, unsigned workflow, unsigned state, unsigned count, unsigned *targets)
 {
+    NEEDS_SESSION(s);
     Workflow w;
     unsigned found = 0;
     if (workflow != WORKFLOW_ID || !server_workflow(&w))
@@ -482,6 +514,7 @@ int VsipGetStates(Session *s, char **names)
 /* Moves each file to the named state, where its state has a transition to it. */
 int VsipChangeState(Session *s, void *window, int n, const char **files, const char *stateName)
 {
+    NEEDS_SESSION(s);
     char file[4096], record[4200];
     Workflow w;
     int target = -1, result = cmdStat_OK;
@@ -530,11 +563,13 @@ static int remove_file(Session *s, const char *file, const char *record, const v
 
 int VsipRemove(Session *s, void *window, int n, const char **files, int *codes)
 {
+    NEEDS_SESSION(s);
     return each_file(s, n, files, codes, remove_file, NULL);
 }
 
 int VsipRename(Session *s, void *window, const char *oldName, const char *newName)
 {
+    NEEDS_SESSION(s);
     char oldFile[4096], newFile[4096], oldRecord[4200], newRecord[4200], owner[256];
     unix_path(oldName, oldFile, sizeof oldFile);
     unix_path(newName, newFile, sizeof newFile);
