@@ -2,7 +2,8 @@
 // package shows, so that a run can go unattended. Each one is printed with its text, then its
 // button is pressed: the next --answer given, else its default button. A dialog with a comment
 // box gets the --comment given; --check=TEXT checks the check box or menu item of that text in
-// the next dialog that has one.
+// the next dialog that has one, --click=TEXT clicks such a menu item, --select=TEXT selects the
+// list row whose first cell is TEXT. An answer may name several buttons: --answer=Bind...,OK.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,6 +16,8 @@ namespace VSHost
     {
         private static readonly Queue<string> _answers = new Queue<string>();
         private static readonly List<string> _checks = new List<string>();
+        private static readonly List<string> _clicks = new List<string>();
+        private static readonly List<string> _selects = new List<string>();
         private static readonly HashSet<Form> _handled = new HashSet<Form>();
         private static readonly List<Form> _answered = new List<Form>();
         private static Timer _timer;
@@ -27,6 +30,16 @@ namespace VSHost
         /// A check box or menu item (by its text) to check in the next dialog that has it.
         /// </summary>
         public static void Check(string text) { _checks.Add(text); }
+
+        /// <summary>
+        /// A menu item (by its text) to click in the next dialog that has it.
+        /// </summary>
+        public static void Click(string text) { _clicks.Add(text); }
+
+        /// <summary>
+        /// A list row (by its first cell) to select in the next dialog that has it.
+        /// </summary>
+        public static void Select(string text) { _selects.Add(text); }
 
         public static void Start()
         {
@@ -87,20 +100,42 @@ namespace VSHost
                     _checks.Remove(check);
                 }
             }
+            foreach (string select in _selects.ToList())
+                foreach (ListViewItem row in controls.OfType<ListView>().SelectMany(l => l.Items.Cast<ListViewItem>()).Where(r => r.Text == select))
+                {
+                    row.Selected = true;
+                    Program.Print("[dialog] ", "selected " + select);
+                    _selects.Remove(select);
+                }
             TextBox comment = controls.OfType<TextBox>().FirstOrDefault(t => t.Name == "_textBoxComments");
             if (comment != null && comment.Visible && Comment != null)
                 comment.Text = Comment;
 
+            foreach (string click in _clicks.ToList())
+            {
+                ToolStripMenuItem item = controls.OfType<ToolStrip>().SelectMany(t => MenuItems(t.Items)).FirstOrDefault(i => i.Text == click);
+                if (item != null)
+                {
+                    Program.Print("[dialog] ", "clicked " + click);
+                    _clicks.Remove(click);
+                    form.BeginInvoke((MethodInvoker)item.PerformClick);
+                }
+            }
+
+            // An answer may name several buttons, pressed in turn: "Bind...,OK".
             string answer = _answers.Count > 0 ? _answers.Dequeue() : null;
-            IButtonControl button = answer == null ? form.AcceptButton
-                : controls.OfType<Button>().FirstOrDefault(b => b.Text.Replace("&", "").Equals(answer, StringComparison.OrdinalIgnoreCase));
-            if (button == null && answer != null && answer.Equals("Cancel", StringComparison.OrdinalIgnoreCase))
-                button = form.CancelButton;
-            if (button == null)
-                button = controls.OfType<Button>().FirstOrDefault();
-            Program.Print("[dialog] ", "pressed " + (button != null ? ((Control)button).Text.Replace("&", "") : "nothing"));
-            if (button != null)
-                form.BeginInvoke((MethodInvoker)button.PerformClick);
+            foreach (string name in answer != null ? answer.Split(',') : new string[] { null })
+            {
+                IButtonControl button = name == null ? form.AcceptButton
+                    : controls.OfType<Button>().FirstOrDefault(b => b.Text.Replace("&", "").Equals(name, StringComparison.OrdinalIgnoreCase));
+                if (button == null && name != null && name.Equals("Cancel", StringComparison.OrdinalIgnoreCase))
+                    button = form.CancelButton;
+                if (button == null)
+                    button = controls.OfType<Button>().FirstOrDefault();
+                Program.Print("[dialog] ", "pressed " + (button != null ? ((Control)button).Text.Replace("&", "") : "nothing"));
+                if (button != null)
+                    form.BeginInvoke((MethodInvoker)button.PerformClick);
+            }
         }
 
         private static IEnumerable<ToolStripMenuItem> MenuItems(ToolStripItemCollection items)

@@ -17,6 +17,7 @@ namespace VSHost
         public const int S_FALSE = 1;
         public const int E_NOTIMPL = unchecked((int)0x80004001);
         public const int E_FAIL = unchecked((int)0x80004005);
+        public const int E_INVALIDARG = unchecked((int)0x80070057);
 
         private readonly Type[] _interfaces;
         private object _proxy;

@@ -12,8 +12,8 @@
 // file's path from the solution's folder); or an action of the editor: edit FILE, save FILE,
 // add FILE, remove FILE, rename FILE NEWNAME, options [NAME=VALUE ...], close. With no step on
 // the command line, steps are read one per line from standard input. --answer queues the button
-// for the next message box or dialog; --comment is typed into the dialogs' comment box; --check
-// checks a check box or menu item (by its text) in the next dialog that has it.
+// for the next message box or dialog; --comment is typed into the dialogs' comment box; --check,
+// --click and --select check, click and select things in the next dialog (see Dialogs.cs).
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Design;
@@ -154,7 +154,7 @@ namespace VSHost
             get { return _solution.EventSinks.Where(s => s != null).ToList(); }
         }
 
-        private static void OpenSolution(string path)
+        internal static void OpenSolution(string path)
         {
             _solution.Open(path);
             Print("[host] ", "opening " + Display(_solution.FilePath));
@@ -179,7 +179,7 @@ namespace VSHost
         /// <summary>
         /// Closes the solution unless the package refuses; saves what the package keeps in it.
         /// </summary>
-        private static bool CloseSolution()
+        internal static bool CloseSolution()
         {
             foreach (IVsSolutionEvents sink in SolutionEvents)
             {
@@ -241,6 +241,16 @@ namespace VSHost
                     Dialogs.Check(token.Substring(8));
                     continue;
                 }
+                if (token.StartsWith("--click="))
+                {
+                    Dialogs.Click(token.Substring(8));
+                    continue;
+                }
+                if (token.StartsWith("--select="))
+                {
+                    Dialogs.Select(token.Substring(9));
+                    continue;
+                }
                 List<string> items = new List<string>();
                 while (i < tokens.Count && !IsStep(tokens[i]) && !tokens[i].StartsWith("--"))
                     items.Add(tokens[i++]);
@@ -265,10 +275,10 @@ namespace VSHost
         private static void RunCommand(string name, List<string> items)
         {
             int id;
+            _selection.Select(items.Select(Item).ToList());
             if (!int.TryParse(name, out id))
                 id = Commands[name];
-            _selection.Select(items.Select(Item).ToList());
-            Guid set = id == 300 || id == 301 ? GuidList.guidSSCMVSIPAdapterContextCmdSet : GuidList.guidSSCMVSIPAdapterCmdSet;
+            Guid set = id == 300 || id == 301 || id >= 302 ? GuidList.guidSSCMVSIPAdapterContextCmdSet : GuidList.guidSSCMVSIPAdapterCmdSet;
             IOleCommandTarget target = (IOleCommandTarget)_package;
             OLECMD[] command = { new OLECMD { cmdID = (uint)id } };
             target.QueryStatus(ref set, 1, command, IntPtr.Zero);

@@ -170,6 +170,44 @@ namespace VSHost
             return S_OK;
         }
 
+        /// <summary>
+        /// Closing the whole solution (no hierarchy) is the host's close; the package asks for it
+        /// before opening a solution from source control.
+        /// </summary>
+        public int CloseSolutionElement(uint options, IVsHierarchy hierarchy, uint docCookie)
+        {
+            return hierarchy != null || !IsOpen || Program.CloseSolution() ? S_OK : E_FAIL;
+        }
+
+        public int OpenSolutionFile(uint options, string file)
+        {
+            if (IsOpen && !Program.CloseSolution())
+                return E_FAIL;
+            Program.OpenSolution(Program.FromVs(file));
+            return S_OK;
+        }
+
+        /// <summary>
+        /// Adds an existing project file to the solution, as the package does with a project got
+        /// from source control.
+        /// </summary>
+        public int CreateProject(ref Guid type, string moniker, string location, string name, uint flags, ref Guid iid, out IntPtr project)
+        {
+            string path = Program.FromVs(moniker);
+            HostProject added = new HostProject(Path.GetFileNameWithoutExtension(path), path);
+            Projects.Add(added);
+            string text = File.ReadAllText(FilePath);
+            string line = "Project(\"{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}\") = \"" + added.Name + "\", \"" +
+                Program.ToVs(Program.Relative(Dir, path)) + "\", \"" + Guid.NewGuid().ToString("B").ToUpperInvariant() + "\"\nEndProject\n";
+            int global = text.IndexOf("Global");
+            File.WriteAllText(FilePath, global < 0 ? text + line : text.Insert(global, line));
+            Program.Print("[host] ", "added project " + added.Name);
+            foreach (IVsSolutionEvents sink in EventSinks.Where(e => e != null).ToList())
+                sink.OnAfterOpenProject(added.As<IVsHierarchy>(), 1);
+            project = Marshal.GetIUnknownForObject(added.Proxy);
+            return S_OK;
+        }
+
         public int GetProperty(int propid, out object value)
         {
             value = null;
@@ -300,9 +338,12 @@ namespace VSHost
             return element != null ? element.Value : null;
         }
 
+        /// <summary>
+        /// The file of a node, or null for an id the project does not have.
+        /// </summary>
         public string PathOf(uint itemid)
         {
-            return itemid == HostSolution.ROOT ? FilePath : Items[(int)itemid - 1];
+            return itemid == HostSolution.ROOT ? FilePath : itemid >= 1 && itemid <= Items.Count ? Items[(int)itemid - 1] : null;
         }
 
         public uint ItemOf(string path)
@@ -347,6 +388,8 @@ namespace VSHost
             {
                 case __VSHPROPID.VSHPROPID_Name:
                 case __VSHPROPID.VSHPROPID_Caption:
+                    if (PathOf(itemid) == null)
+                        return E_INVALIDARG;
                     value = root ? Name : Path.GetFileName(PathOf(itemid));
                     return S_OK;
                 case __VSHPROPID.VSHPROPID_FirstChild:
@@ -372,8 +415,8 @@ namespace VSHost
 
         public int GetCanonicalName(uint itemid, out string name)
         {
-            name = Program.ToVs(PathOf(itemid));
-            return S_OK;
+            name = PathOf(itemid) != null ? Program.ToVs(PathOf(itemid)) : null;
+            return name != null ? S_OK : E_INVALIDARG;
         }
 
         public int ParseCanonicalName(string name, out uint itemid)
@@ -386,8 +429,8 @@ namespace VSHost
 
         public int GetMkDocument(uint itemid, out string document)
         {
-            document = Program.ToVs(PathOf(itemid));
-            return S_OK;
+            document = PathOf(itemid) != null ? Program.ToVs(PathOf(itemid)) : null;
+            return document != null ? S_OK : E_INVALIDARG;
         }
 
         public int IsDocumentInProject(string document, out int found, VSDOCUMENTPRIORITY[] priority, out uint itemid)
@@ -403,7 +446,7 @@ namespace VSHost
 
         public int GetSccFiles(uint itemid, CALPOLESTR[] files, CADWORD[] flags)
         {
-            return SccFiles(PathOf(itemid), files, flags);
+            return PathOf(itemid) != null ? SccFiles(PathOf(itemid), files, flags) : E_INVALIDARG;
         }
 
         /// <summary>

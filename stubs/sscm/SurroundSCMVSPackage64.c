@@ -10,6 +10,8 @@
  */
 #include "server.c"
 #include <fnmatch.h>
+#include <dirent.h>
+#include <stdarg.h>
 
 /* SSCMVSIPErrorCode */
 #define cmdStat_OK 0
@@ -286,6 +288,7 @@ static int add_file(Session *s, const char *file, const char *record, const void
         return cmdStat_SCM_FileNotFound;
     record_set_checkout(record, *(const int *)keep ? s->user : NULL);
     set_writable(file, *(const int *)keep);
+    set_work_version(file, 1);
     return cmdStat_OK;
 }
 
@@ -297,8 +300,10 @@ static int check_in_file(Session *s, const char *file, const char *record, const
     char owner[256];
     if (!record_checkout(record, owner, sizeof owner) || strcmp(owner, s->user) != 0)
         return cmdStat_SCM_FileNotCheckedOut;
-    if (record_add_version(record, file, s->user, s->comment) < 0)
+    int version = record_add_version(record, file, s->user, s->comment);
+    if (version < 0)
         return cmdStat_SCM_FileNotFound;
+    set_work_version(file, version);
     if (!*(const int *)keep) {
         record_set_checkout(record, NULL);
         set_writable(file, 0);
@@ -348,6 +353,7 @@ static int get_file(Session *s, const char *file, const char *record, const void
     if (record_get(record, file) != 0)
         return cmdStat_SCM_FileNotFound;
     set_writable(file, 0);
+    set_work_version(file, record_version(record));
     return cmdStat_OK;
 }
 
@@ -395,6 +401,7 @@ static int undo_check_out_file(Session *s, const char *file, const char *record,
         return cmdStat_SCM_FileNotFound;
     record_set_checkout(record, NULL);
     set_writable(file, 0);
+    set_work_version(file, record_version(record));
     return cmdStat_OK;
 }
 
@@ -511,17 +518,24 @@ int VsipGetStates(Session *s, char **names)
     return count;
 }
 
-/* Moves each file to the named state, where its state has a transition to it. */
+/* Moves each file to the named state (with no name, to the one chosen in the state chooser),
+   where its state has a transition to it. */
 int VsipChangeState(Session *s, void *window, int n, const char **files, const char *stateName)
 {
     NEEDS_SESSION(s);
-    char file[4096], record[4200];
+    char file[4096], record[4200], chosen[64];
     Workflow w;
     int target = -1, result = cmdStat_OK;
     if (!server_workflow(&w))
         return cmdStat_NoWorkflowDefined;
+    if (!stateName || !*stateName) {
+        /* The state chooser is not rebuilt: the settings' change_state is the choice. */
+        stateName = server_setting("change_state", "", chosen, sizeof chosen);
+        if (!*stateName)
+            return cmdStat_OperationCancelled;
+    }
     for (int i = 0; i < w.states; i++)
-        if (strcmp(w.names[i], stateName ? stateName : "") == 0)
+        if (strcmp(w.names[i], stateName) == 0)
             target = i;
     if (target < 0)
         return cmdStat_InvalidParameter;
@@ -582,4 +596,529 @@ int VsipRename(Session *s, void *window, const char *oldName, const char *newNam
     if (record_checkout(oldRecord, owner, sizeof owner))
         return cmdStat_SCM_RenameNotAllowedFileCheckedOut;
     return rename(oldRecord, newRecord) == 0 ? cmdStat_OK : cmdStat_GeneralError;
+}
+
+/* ---- what the library's own windows would show, written to standard output ---- */
+
+#define cmdStat_SCM_FileAlreadyLabeled 63
+
+static void say(const char *format, ...) __attribute__((format(printf, 1, 2)));
+static void say(const char *format, ...)
+{
+    va_list args;
+    va_start(args, format);
+    fputs("[server] ", stdout);
+    vprintf(format, args);
+    fputc('\n', stdout);
+    va_end(args);
+    fflush(stdout);
+}
+
+/* A text file's lines. */
+typedef struct {
+    char **lines;
+    int count;
+} Lines;
+
+static Lines read_lines(const char *path)
+{
+    Lines text = { NULL, 0 };
+    char line[4096];
+    FILE *f = fopen(path, "r");
+    while (f && fgets(line, sizeof line, f)) {
+        line[strcspn(line, "\r\n")] = 0;
+        text.lines = realloc(text.lines, sizeof(char *) * (text.count + 1));
+        text.lines[text.count++] = strdup(line);
+    }
+    if (f)
+        fclose(f);
+    return text;
+}
+
+static void free_lines(Lines *text)
+{
+    for (int i = 0; i < text->count; i++)
+        free(text->lines[i]);
+    free(text->lines);
+}
+
+static Lines version_lines(const char *record, int version)
+{
+    char path[4300];
+    snprintf(path, sizeof path, "%s/%d", record, version);
+    return read_lines(path);
+}
+
+/*
+ * For each line of b, the line of a it is kept from, or -1 when b inserted it (a longest
+ * common subsequence of the two).
+ */
+static int *match_lines(const Lines *a, const Lines *b)
+{
+    int n = a->count, m = b->count;
+    int *length = calloc((size_t)(n + 1) * (m + 1), sizeof(int));
+    int *from = malloc(sizeof(int) * (m > 0 ? m : 1));
+    for (int i = n - 1; i >= 0; i--)
+        for (int j = m - 1; j >= 0; j--)
+            length[i * (m + 1) + j] = strcmp(a->lines[i], b->lines[j]) == 0 ? length[(i + 1) * (m + 1) + j + 1] + 1
+                : length[(i + 1) * (m + 1) + j] > length[i * (m + 1) + j + 1] ? length[(i + 1) * (m + 1) + j] : length[i * (m + 1) + j + 1];
+    for (int j = 0; j < m; j++)
+        from[j] = -1;
+    for (int i = 0, j = 0; i < n && j < m; )
+        if (strcmp(a->lines[i], b->lines[j]) == 0)
+            from[j++] = i++;
+        else if (length[(i + 1) * (m + 1) + j] >= length[i * (m + 1) + j + 1])
+            i++;
+        else
+            j++;
+    free(length);
+    return from;
+}
+
+/* The lines of a that b drops and those b adds, in order. */
+static void print_diff(const Lines *a, const Lines *b)
+{
+    int *from = match_lines(a, b);
+    int i = 0;
+    for (int j = 0; j <= b->count; j++) {
+        int next = j < b->count ? from[j] : a->count;
+        if (next < 0)
+            continue;
+        for (; i < next; i++)
+            say("- %d: %s", i + 1, a->lines[i]);
+        i = next + 1;
+    }
+    for (int j = 0; j < b->count; j++)
+        if (from[j] < 0)
+            say("+ %d: %s", j + 1, b->lines[j]);
+    free(from);
+}
+
+typedef struct {
+    int version;
+    char user[256], date[64], comment[1024];
+} Entry;
+
+/* The record's log, one entry a version, oldest first; returns the count. */
+static int read_log(const char *record, Entry **entries)
+{
+    char path[4300], line[2048];
+    int count = 0;
+    *entries = NULL;
+    snprintf(path, sizeof path, "%s/log", record);
+    FILE *f = fopen(path, "r");
+    while (f && fgets(line, sizeof line, f)) {
+        line[strcspn(line, "\r\n")] = 0;
+        *entries = realloc(*entries, sizeof(Entry) * (count + 1));
+        Entry *e = &(*entries)[count++];
+        memset(e, 0, sizeof *e);
+        sscanf(line, "%d\t%255[^\t]\t%63[^\t]\t%1023[^\n]", &e->version, e->user, e->date, e->comment);
+    }
+    if (f)
+        fclose(f);
+    return count;
+}
+
+/* Prints each version of a record, newest first. */
+static void print_history(const char *name, const char *record)
+{
+    Entry *entries;
+    int count = read_log(record, &entries);
+    say("history of %s:", name);
+    for (int i = count - 1; i >= 0; i--)
+        say("  version %d  %s  %s  %s", entries[i].version, entries[i].user, entries[i].date, entries[i].comment);
+    free(entries);
+}
+
+/* Calls visit for each file record under a server folder. */
+static void each_record(const char *dir, void (*visit)(const char *record, void *arg), void *arg)
+{
+    char path[4300];
+    DIR *d = opendir(dir);
+    struct dirent *entry;
+    while (d && (entry = readdir(d))) {
+        if (entry->d_name[0] == '.' || strstr(entry->d_name, ".removed"))
+            continue;
+        snprintf(path, sizeof path, "%s/%s", dir, entry->d_name);
+        char log[4400];
+        snprintf(log, sizeof log, "%s/log", path);
+        if (file_exists(log))
+            visit(path, arg);
+        else if (entry->d_type == DT_DIR)
+            each_record(path, visit, arg);
+    }
+    if (d)
+        closedir(d);
+}
+
+static void visit_history(const char *record, void *arg)
+{
+    print_history(record + strlen((const char *)arg) + 1, record);
+}
+
+/* The server folder of a working folder's repository. */
+static int repository_dir(const char *dir, char *out, size_t size)
+{
+    char branch[1024], repo[2048];
+    if (!server_binding(dir, branch, repo, sizeof repo))
+        return 0;
+    snprintf(out, size, "%s/repo/%s/%s", server_root(), branch, repo);
+    return 1;
+}
+
+/* The history window: a file's versions, or those of every file under a folder's repository. */
+int VsipHistory(Session *s, void *window, const char *path, BOOL isFile, BOOL allowChangeActions)
+{
+    NEEDS_SESSION(s);
+    char file[4096], record[4200], dir[4096], repository[4300];
+    unix_path(path, file, sizeof file);
+    if (server_record(file, record, sizeof record) && record_version(record) > 0) {
+        print_history(file, record);
+        return cmdStat_OK;
+    }
+    parent_dir(file, dir, sizeof dir);
+    if (!repository_dir(dir, repository, sizeof repository))
+        return cmdStat_SCM_NoWorkingDir;
+    each_record(repository, visit_history, repository);
+    return cmdStat_OK;
+}
+
+/* The differences window: the lines of the newest version the working file changes. */
+int VsipDiff(Session *s, void *window, const char *path, BOOL isFile)
+{
+    NEEDS_SESSION(s);
+    char file[4096], record[4200];
+    unix_path(path, file, sizeof file);
+    if (!server_record(file, record, sizeof record))
+        return cmdStat_SCM_NoWorkingDir;
+    int version = record_version(record);
+    if (version == 0)
+        return cmdStat_SCM_FileNotFound;
+    Lines server = version_lines(record, version), working = read_lines(file);
+    say("differences between version %d and %s:", version, file);
+    print_diff(&server, &working);
+    free_lines(&server);
+    free_lines(&working);
+    return cmdStat_OK;
+}
+
+/* The annotation window: each line of the newest version with the version that last changed it. */
+int VsipAnnotate(Session *s, void *window, const char *path)
+{
+    NEEDS_SESSION(s);
+    char file[4096], record[4200];
+    unix_path(path, file, sizeof file);
+    if (!server_record(file, record, sizeof record))
+        return cmdStat_SCM_NoWorkingDir;
+    int newest = record_version(record);
+    if (newest == 0)
+        return cmdStat_SCM_FileNotFound;
+    Lines previous = version_lines(record, 1);
+    int *origin = malloc(sizeof(int) * (previous.count + 1));
+    for (int i = 0; i < previous.count; i++)
+        origin[i] = 1;
+    for (int v = 2; v <= newest; v++) {
+        Lines current = version_lines(record, v);
+        int *from = match_lines(&previous, &current), *next = malloc(sizeof(int) * (current.count + 1));
+        for (int j = 0; j < current.count; j++)
+            next[j] = from[j] < 0 ? v : origin[from[j]];
+        free(from);
+        free(origin);
+        free_lines(&previous);
+        origin = next;
+        previous = current;
+    }
+    say("annotation of %s:", file);
+    for (int i = 0; i < previous.count; i++)
+        say("  %d: %s", origin[i], previous.lines[i]);
+    free(origin);
+    free_lines(&previous);
+    return cmdStat_OK;
+}
+
+/* A change of one side to the original: lines [from, to) replaced by its lines [first, last). */
+typedef struct {
+    int from, to, first, last;
+} Hunk;
+
+/* The changes that turn a into b, in order; returns their count. */
+static int hunks(const Lines *a, const Lines *b, Hunk **out)
+{
+    int *from = match_lines(a, b), count = 0, i = 0, j = 0;
+    *out = malloc(sizeof(Hunk) * (b->count + 1));
+    for (int k = 0; k <= b->count; k++) {
+        if (k < b->count && from[k] < 0)
+            continue;
+        int ai = k < b->count ? from[k] : a->count;
+        if (ai > i || k > j)
+            (*out)[count++] = (Hunk){ i, ai, j, k };
+        i = ai + 1;
+        j = k + 1;
+    }
+    free(from);
+    return count;
+}
+
+/*
+ * Merges the newest version into the working file: the lines the server changed since the
+ * working file's base version come in where the working file did not change them; where both
+ * changed the same lines, the working file's stay and the conflict is printed.
+ */
+int VsipMerge(Session *s, void *window, const char *path)
+{
+    NEEDS_SESSION(s);
+    char file[4096], record[4200];
+    unix_path(path, file, sizeof file);
+    if (!server_record(file, record, sizeof record))
+        return cmdStat_SCM_NoWorkingDir;
+    int newest = record_version(record), base = work_version(file);
+    if (newest == 0)
+        return cmdStat_SCM_FileNotFound;
+    if (base == 0 || base == newest) {
+        say("%s: nothing to merge (based on version %d)", file, newest);
+        return cmdStat_OK;
+    }
+    Lines original = version_lines(record, base), theirs = version_lines(record, newest), ours = read_lines(file);
+    Hunk *t, *o;
+    int nt = hunks(&original, &theirs, &t), no = hunks(&original, &ours, &o), ti = 0, oi = 0, pos = 0, conflicts = 0;
+    say("merging version %d into %s (based on version %d):", newest, file, base);
+    chmod(file, 0644);
+    FILE *out = fopen(file, "w");
+    while (ti < nt || oi < no) {
+        int conflict = ti < nt && oi < no && t[ti].from <= o[oi].to && o[oi].from <= t[ti].to;
+        int takeOurs = conflict || (oi < no && (ti >= nt || o[oi].from <= t[ti].from));
+        Hunk h = takeOurs ? o[oi] : t[ti];
+        for (; pos < h.from; pos++)
+            fprintf(out, "%s\n", original.lines[pos]);
+        if (conflict) {
+            say("conflict at line %d: the working file's lines are kept", h.from + 1);
+            conflicts++;
+            ti++;
+        }
+        for (int k = h.first; k < h.last; k++) {
+            fprintf(out, "%s\n", takeOurs ? ours.lines[k] : theirs.lines[k]);
+            if (!takeOurs)
+                say("+ %s", theirs.lines[k]);
+        }
+        if (!takeOurs)
+            for (int k = h.from; k < h.to; k++)
+                say("- %s", original.lines[k]);
+        pos = h.to > pos ? h.to : pos;
+        if (takeOurs)
+            oi++;
+        else
+            ti++;
+    }
+    for (; pos < original.count; pos++)
+        fprintf(out, "%s\n", original.lines[pos]);
+    fclose(out);
+    set_work_version(file, newest);
+    say("%d conflict(s)", conflicts);
+    free(t);
+    free(o);
+    free_lines(&original);
+    free_lines(&theirs);
+    free_lines(&ours);
+    return cmdStat_OK;
+}
+
+/* Labels the newest version of each file: with the settings' label, else the file's name. */
+int VsipLabel(Session *s, void *window, int n, const char **files)
+{
+    NEEDS_SESSION(s);
+    char file[4096], record[4200], path[4300], label[256], line[512];
+    int result = cmdStat_OK;
+    for (int i = 0; i < n; i++) {
+        unix_path(files[i], file, sizeof file);
+        if (!server_record(file, record, sizeof record) || record_version(record) == 0) {
+            result = cmdStat_SCM_FileNotFound;
+            continue;
+        }
+        const char *name = strrchr(file, '/') ? strrchr(file, '/') + 1 : file;
+        server_setting("label", name, label, sizeof label);
+        snprintf(path, sizeof path, "%s/labels", record);
+        FILE *f = fopen(path, "a+");
+        rewind(f);
+        int labelled = 0;
+        size_t len = strlen(label);
+        while (fgets(line, sizeof line, f))
+            labelled |= strncmp(line, label, len) == 0 && line[len] == '\t';
+        if (labelled) {
+            result = cmdStat_SCM_FileAlreadyLabeled;
+        } else {
+            fprintf(f, "%s\t%d\n", label, record_version(record));
+            say("labelled version %d of %s \"%s\"", record_version(record), file, label);
+        }
+        fclose(f);
+    }
+    return result;
+}
+
+/* The properties window: the file's server record. */
+int VsipProperties(Session *s, void *window, const char *path, BOOL isFile)
+{
+    NEEDS_SESSION(s);
+    char file[4096], dir[4096], record[4200], branch[1024], repo[2048], owner[256];
+    Workflow w;
+    unix_path(path, file, sizeof file);
+    parent_dir(file, dir, sizeof dir);
+    if (!server_binding(dir, branch, repo, sizeof repo) || !server_record(file, record, sizeof record))
+        return cmdStat_SCM_NoWorkingDir;
+    int version = record_version(record);
+    if (version == 0)
+        return cmdStat_SCM_FileNotFound;
+    say("properties of %s:", file);
+    say("  repository: %s", repo);
+    say("  branch: %s", branch);
+    say("  version: %d", version);
+    if (server_workflow(&w)) {
+        unsigned state = record_state(record, &w);
+        for (int i = 0; i < w.states; i++)
+            if (w.ids[i] == state)
+                say("  state: %s", w.names[i]);
+    }
+    if (record_checkout(record, owner, sizeof owner))
+        say("  checked out by: %s", owner);
+    else
+        say("  checked out by: nobody");
+    return cmdStat_OK;
+}
+
+static void visit_pending(const char *record, void *arg)
+{
+    char owner[256];
+    if (record_checkout(record, owner, sizeof owner) && strcmp(owner, ((Session *)arg)->user) == 0)
+        say("  %s", record + strlen(server_root()) + strlen("/repo/"));
+}
+
+/* The changelist window: the user's pending changes, the files checked out to the user. */
+int VsipChangelist(Session *s, void *window)
+{
+    NEEDS_SESSION(s);
+    char repo[4200];
+    snprintf(repo, sizeof repo, "%s/repo", server_root());
+    say("pending changes of %s:", s->user);
+    each_record(repo, visit_pending, s);
+    return cmdStat_OK;
+}
+
+int VsipChangelist2(Session *s, void *window, char *changesWereMade)
+{
+    NEEDS_SESSION(s);
+    *changesWereMade = 0;
+    return VsipChangelist(s, window);
+}
+
+/* No issue tracker here: the settings' issue is the one the files are attached to. */
+int VsipAttachToTTPro(Session *s, void *window, int n, const char **files)
+{
+    NEEDS_SESSION(s);
+    char issue[256], file[4096];
+    if (!*server_setting("issue", "", issue, sizeof issue))
+        return cmdStat_OperationCancelled;
+    for (int i = 0; i < n; i++) {
+        unix_path(files[i], file, sizeof file);
+        say("attached %s to issue %s", file, issue);
+    }
+    return cmdStat_OK;
+}
+
+int VsipShowInSurround(Session *s, const char *path)
+{
+    NEEDS_SESSION(s);
+    char file[4096], record[4200];
+    unix_path(path, file, sizeof file);
+    if (!server_record(file, record, sizeof record))
+        return cmdStat_SCM_NoWorkingDir;
+    say("the client would show %s", record + strlen(server_root()) + strlen("/repo/"));
+    return cmdStat_OK;
+}
+
+int VsipRunScc(void)
+{
+    say("the client would start, on the server %s", server_root() ? server_root() : "(none)");
+    return cmdStat_OK;
+}
+
+/* The advanced options window: the options the settings give for the command type. */
+int VsipShowAdvancedDlg(Session *s, void *window, int commandType, const char *path, char *options)
+{
+    NEEDS_SESSION(s);
+    char key[64];
+    snprintf(key, sizeof key, "advanced_%d", commandType);
+    server_setting(key, options, options, 256);
+    say("advanced options for command %d: %s", commandType, options);
+    return cmdStat_OK;
+}
+
+/* ---- opening from source control ---- */
+
+typedef struct {
+    const char *repository;
+    const char *folder;
+} Fetch;
+
+/* Gets a record's newest version into the same place under the fetched folder. */
+static void visit_fetch(const char *record, void *arg)
+{
+    const Fetch *fetch = arg;
+    char file[4600], dir[4600];
+    snprintf(file, sizeof file, "%s%s", fetch->folder, record + strlen(fetch->repository));
+    parent_dir(file, dir, sizeof dir);
+    make_dirs(dir);
+    record_get(record, file);
+    set_writable(file, 0);
+    set_work_version(file, record_version(record));
+}
+
+/* Binds a local folder to a repository and gets every file of it there. */
+static int fetch(const char *branch, const char *repo, const char *folder)
+{
+    char repository[4300];
+    snprintf(repository, sizeof repository, "%s/repo/%s/%s", server_root(), branch, repo);
+    if (!file_exists(repository))
+        return cmdStat_SCM_FileNotFound;
+    make_dirs(folder);
+    server_bind(folder, branch, repo);
+    Fetch f = { repository, folder };
+    each_record(repository, visit_fetch, &f);
+    say("got %s on branch %s into %s", repo, branch, folder);
+    return cmdStat_OK;
+}
+
+/* The repository browser is not rebuilt: the settings name the repository and the folder. */
+int VsipOpenFromSCC(Session *s, void *window, char *name, char *branch)
+{
+    NEEDS_SESSION(s);
+    char repo[1024], folder[4096], local[4096], mainline[256];
+    if (!*server_setting("open_repository", "", repo, sizeof repo) || !*server_setting("open_folder", "", local, sizeof local))
+        return cmdStat_OperationCancelled;
+    unix_path(local, folder, sizeof folder);
+    server_setting("mainline", "Mainline", mainline, sizeof mainline);
+    server_setting("open_branch", mainline, branch, 256);
+    int result = fetch(branch, repo, folder);
+    snprintf(name, 256, "%s", folder);
+    return result;
+}
+
+int VsipCreateDirectoryForProject(Session *s, const char *branch, const char *repo, const char *path)
+{
+    NEEDS_SESSION(s);
+    char folder[4096];
+    unix_path(path, folder, sizeof folder);
+    return fetch(branch, repo, folder);
+}
+
+/* The branch and repository browser: the settings' choice, else the folder's binding. */
+int VsipSelectBranchRepository(Session *s, void *window, const char *path, char *branch, char *repo, BOOL showNew)
+{
+    NEEDS_SESSION(s);
+    char file[4096], dir[4096];
+    unix_path(path, file, sizeof file);
+    parent_dir(file, dir, sizeof dir);
+    if (!server_binding(dir, branch, repo, 256))
+        branch[0] = repo[0] = 0;
+    server_setting("browse_branch", branch, branch, 256);
+    server_setting("browse_repository", repo, repo, 256);
+    return *repo ? cmdStat_OK : cmdStat_OperationCancelled;
 }

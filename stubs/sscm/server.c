@@ -9,7 +9,11 @@
  *   sessions   one issued login a line: "<cookie> <name>"
  *   settings   "<key>=<value>" lines: user (the user working here; else the machine's user),
  *              mainline (the mainline branch; else "Mainline"), lazy_locking, issue_plugin,
- *              testtrack (0 or 1), ignore_files, ignore_folders (";"-separated patterns)
+ *              testtrack (0 or 1), ignore_files, ignore_folders (";"-separated patterns);
+ *              and the choices made in the library's windows, which are not rebuilt: issue
+ *              (the issue files are attached to), label, change_state, advanced_<command type>
+ *              (the advanced options), open_repository, open_branch and open_folder (what
+ *              to open from source control, and where), browse_branch and browse_repository
  *   bindings   one bound working folder a line: "<folder>\t<branch>\t<repository>"; a folder
  *              below a bound one is bound to the repository below
  *   repo/<branch>/<repository>/<file name>/   one file on the server:
@@ -17,8 +21,12 @@
  *              log        one line a version: "<version>\t<user>\t<date>\t<comment>"
  *              checkout   the user who has it checked out, if anyone
  *              state      the id of its workflow state (else the workflow's first state)
+ *              labels     one label a line: "<label>\t<version>"
  *   workflow   the server's one workflow (id 1), if it has one: "state <id> <name>" lines, the
  *              first the state new files start in, and "transition <from id> <to id>" lines
+ *
+ * A working folder holds a .MySCMServerInfo file: "<file name>\t<version>" lines, the version
+ * each working file was last got, added or checked in as (the base a merge starts from).
  */
 #include <stdio.h>
 #include <stdlib.h>
@@ -85,7 +93,8 @@ static const char *server_setting(const char *key, const char *fallback, char *b
 {
     char path[4096], line[2048];
     size_t len = strlen(key);
-    snprintf(buf, size, "%s", fallback);
+    if (buf != fallback)
+        snprintf(buf, size, "%s", fallback);
     server_path(path, sizeof path, "settings");
     FILE *f = fopen(path, "r");
     if (!f)
@@ -367,4 +376,42 @@ static void record_set_state(const char *record, unsigned state)
     FILE *f = fopen(path, "w");
     fprintf(f, "%u\n", state);
     fclose(f);
+}
+
+/* The version a working file is based on (0 when unknown). */
+static int work_version(const char *file)
+{
+    char dir[4096], info[4200], line[4096], name[1024];
+    int version = 0, v;
+    const char *base = strrchr(file, '/') ? strrchr(file, '/') + 1 : file;
+    parent_dir(file, dir, sizeof dir);
+    snprintf(info, sizeof info, "%s/.MySCMServerInfo", dir);
+    FILE *f = fopen(info, "r");
+    while (f && fgets(line, sizeof line, f))
+        if (sscanf(line, "%1023[^\t]\t%d", name, &v) == 2 && strcmp(name, base) == 0)
+            version = v;
+    if (f)
+        fclose(f);
+    return version;
+}
+
+static void set_work_version(const char *file, int version)
+{
+    char dir[4096], info[4200], temp[4300], line[4096];
+    const char *base = strrchr(file, '/') ? strrchr(file, '/') + 1 : file;
+    size_t len = strlen(base);
+    parent_dir(file, dir, sizeof dir);
+    snprintf(info, sizeof info, "%s/.MySCMServerInfo", dir);
+    snprintf(temp, sizeof temp, "%s.new", info);
+    FILE *in = fopen(info, "r"), *out = fopen(temp, "w");
+    if (!out)
+        return;
+    while (in && fgets(line, sizeof line, in))
+        if (!(strncmp(line, base, len) == 0 && line[len] == '\t'))
+            fputs(line, out);
+    if (in)
+        fclose(in);
+    fprintf(out, "%s\t%d\n", base, version);
+    fclose(out);
+    rename(temp, info);
 }
