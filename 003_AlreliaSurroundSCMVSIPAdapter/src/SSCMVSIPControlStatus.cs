@@ -2,7 +2,8 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 {
 	/// <summary>
 	/// What the package makes of an item's status bits; Controlled and CheckedOut equal
-	/// the Visual Studio source-control status bits of the same names.
+	/// the Visual Studio source-control status bits of the same names. New is the older name of
+	/// Uncontrolled (a file not yet on the server), which the 004 files use.
 	/// </summary>
 	public enum SSCMVSIPControlStatus
 	{
@@ -10,6 +11,6 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 		scsControlled = 1,
 		scsCheckedOut = 2,
 		scsExcluded,
-		scsNew
+		scsNew = scsUncontrolled
 	}
 }

@@ -14,7 +14,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
             Root,
             Folder,
             Leaf,
-            Project
+            Project = Root
         }
 
         private NodeType _type;

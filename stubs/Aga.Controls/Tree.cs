@@ -57,8 +57,18 @@ namespace Aga.Controls.Tree
 
             public NodeCollection(Node owner) { _owner = owner; }
 
+            /// <summary>
+            /// A node has one parent: adding it here takes it from the one it had.
+            /// </summary>
             protected override void InsertItem(int index, Node item)
             {
+                if (item.Parent != null)
+                {
+                    int old = item.Parent.Nodes.IndexOf(item);
+                    if (item.Parent == _owner && old < index)
+                        index--;
+                    item.Parent.Nodes.Remove(item);
+                }
                 item.Parent = _owner;
                 base.InsertItem(index, item);
                 _owner.NotifyChanged();

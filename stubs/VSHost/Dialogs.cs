@@ -140,17 +140,24 @@ namespace VSHost
 
         private static IEnumerable<ToolStripMenuItem> MenuItems(ToolStripItemCollection items)
         {
+            return Items(items).OfType<ToolStripMenuItem>();
+        }
+
+        /// <summary>
+        /// The items of a tool strip, with those of its drop-downs.
+        /// </summary>
+        public static IEnumerable<ToolStripItem> Items(ToolStripItemCollection items)
+        {
             foreach (ToolStripItem item in items)
             {
-                if (item is ToolStripMenuItem)
-                    yield return (ToolStripMenuItem)item;
+                yield return item;
                 if (item is ToolStripDropDownItem)
-                    foreach (ToolStripMenuItem child in MenuItems(((ToolStripDropDownItem)item).DropDownItems))
+                    foreach (ToolStripItem child in Items(((ToolStripDropDownItem)item).DropDownItems))
                         yield return child;
             }
         }
 
-        private static IEnumerable<Control> All(Control parent)
+        public static IEnumerable<Control> All(Control parent)
         {
             foreach (Control child in parent.Controls)
             {

@@ -46,7 +46,7 @@ namespace VSHost
             { "ExecAddProjectFromSurround", 279 }, { "ExecBindUnbind", 280 }, { "ExecLaunchSurround", 281 },
             { "ShowPendingChangesToolWindow", 299 }, { "ExcludeFromSurround", 300 }, { "BindToSurround", 301 },
         };
-        private static readonly string[] Actions = { "edit", "save", "add", "remove", "rename", "options", "close" };
+        private static readonly string[] Actions = { "edit", "save", "add", "remove", "rename", "options", "close", "window", "press" };
         private static readonly object _printLock = new object();
 
         private static SSCMVSIPProvider _package;
@@ -300,6 +300,10 @@ namespace VSHost
                 case "options":
                     Options.Show(_package, items);
                     return;
+                case "window":
+                case "press":
+                    ToolWindows(action, items);
+                    return;
             }
             string path = FullPath(items[0]);
             HostProject project = _solution.Projects.FirstOrDefault(p => p.Items.Contains(path))
@@ -379,6 +383,40 @@ namespace VSHost
         }
 
         /// <summary>
+        /// "window" prints what the shown tool windows list; "press TEXT [ROW ...]" selects those
+        /// rows (by name) in the shown tool windows and presses their button or menu item TEXT.
+        /// </summary>
+        private static void ToolWindows(string action, List<string> items)
+        {
+            // The package fills its windows from a thread of its own.
+            Settle(2000);
+            foreach (Form form in HostWindowFrame.All.Where(f => f.Form != null && f.Form.Visible).Select(f => f.Form))
+            {
+                List<Control> controls = Dialogs.All(form).ToList();
+                List<ListView> lists = controls.OfType<ListView>().Where(l => l.Visible).ToList();
+                if (action == "window")
+                {
+                    Print("[window] ", form.Text + ":");
+                    foreach (ListViewItem row in lists.SelectMany(l => l.Items.Cast<ListViewItem>()))
+                        Print("[window]   ", (row.ListView.CheckBoxes ? (row.Checked ? "[x] " : "[ ] ") : "") +
+                            string.Join("  ", row.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(c => c.Text)));
+                    continue;
+                }
+                foreach (ListViewItem row in lists.SelectMany(l => l.Items.Cast<ListViewItem>()))
+                    row.Selected = items.Skip(1).Contains(row.Text.Trim().TrimStart('+', '-').Trim());
+                TextBox comment = controls.OfType<TextBox>().FirstOrDefault(t => t.Name == "textBoxComments");
+                if (comment != null && Dialogs.Comment != null)
+                    comment.Text = Dialogs.Comment;
+                ToolStripItem button = controls.OfType<ToolStrip>().SelectMany(t => Dialogs.Items(t.Items)).FirstOrDefault(i => i.Text == items[0]);
+                if (button != null)
+                {
+                    Print("[window] ", (button.Enabled ? "pressed " : "not enabled: ") + items[0]);
+                    button.PerformClick();
+                }
+            }
+        }
+
+        /// <summary>
         /// A Solution Explorer node: "solution", a project's name, or a file's path.
         /// </summary>
         private static VSITEMSELECTION Item(string name)
@@ -401,9 +439,9 @@ namespace VSHost
         /// <summary>
         /// Lets the package's posted work (refreshes, window updates) run before the next step.
         /// </summary>
-        private static void Settle()
+        private static void Settle(int milliseconds = 300)
         {
-            DateTime end = DateTime.Now.AddMilliseconds(300);
+            DateTime end = DateTime.Now.AddMilliseconds(milliseconds);
             while (DateTime.Now < end)
                 Pump();
         }

@@ -31,9 +31,10 @@ namespace VSHost
             IVsWindowPane pane = tool as IVsWindowPane;
             if (pane != null)
                 pane.SetSite(site);
-            object created = new HostWindowFrame(tool, caption).Proxy;
-            _toolWindows[persistenceSlot] = created;
-            frame = (IVsWindowFrame)created;
+            HostWindowFrame created = new HostWindowFrame(tool, caption);
+            created.CreateWindow();
+            _toolWindows[persistenceSlot] = created.Proxy;
+            frame = created.As<IVsWindowFrame>();
             return S_OK;
         }
 
@@ -53,6 +54,11 @@ namespace VSHost
     /// </summary>
     public class HostWindowFrame : HostObject
     {
+        /// <summary>
+        /// The tool windows made so far.
+        /// </summary>
+        public static readonly List<HostWindowFrame> All = new List<HostWindowFrame>();
+
         private readonly object _tool;
         private readonly Dictionary<int, object> _properties = new Dictionary<int, object>();
         private Form _form;
@@ -63,6 +69,27 @@ namespace VSHost
             _properties[(int)__VSFPROPID.VSFPROPID_Caption] = caption;
             _properties[(int)__VSFPROPID.VSFPROPID_DocView] = tool;
             _properties[(int)__VSFPROPID.VSFPROPID_WindowState] = 0;
+            All.Add(this);
+        }
+
+        /// <summary>
+        /// The window is made with the frame, hidden, as Visual Studio makes a tool window's
+        /// window when it creates the frame; Show shows it.
+        /// </summary>
+        public void CreateWindow()
+        {
+            _form = new Form();
+            _form.Text = Convert.ToString(_properties[(int)__VSFPROPID.VSFPROPID_Caption]);
+            _form.Size = new System.Drawing.Size(800, 400);
+            Control window = _tool is Microsoft.VisualStudio.Shell.WindowPane
+                ? ((Microsoft.VisualStudio.Shell.WindowPane)_tool).Window as Control : null;
+            if (window != null)
+            {
+                window.Dock = DockStyle.Fill;
+                _form.Controls.Add(window);
+                IntPtr handle = window.Handle;
+            }
+            _form.FormClosing += delegate (object sender, FormClosingEventArgs e) { e.Cancel = true; _form.Hide(); };
         }
 
         public Form Form { get { return _form; } }
@@ -82,21 +109,6 @@ namespace VSHost
 
         public int Show()
         {
-            if (_form == null)
-            {
-                _form = new Form();
-                _form.Text = Convert.ToString(_properties[(int)__VSFPROPID.VSFPROPID_Caption]);
-                _form.Size = new System.Drawing.Size(800, 400);
-                IVsWindowPane pane = _tool as IVsWindowPane;
-                Control window = _tool is Microsoft.VisualStudio.Shell.WindowPane
-                    ? ((Microsoft.VisualStudio.Shell.WindowPane)_tool).Window as Control : null;
-                if (window != null)
-                {
-                    window.Dock = DockStyle.Fill;
-                    _form.Controls.Add(window);
-                }
-                _form.FormClosing += delegate (object sender, FormClosingEventArgs e) { e.Cancel = true; _form.Hide(); };
-            }
             if (!_form.Visible)
                 Program.Print("[window] ", "shown: " + _form.Text);
             _form.Show();
@@ -107,7 +119,7 @@ namespace VSHost
 
         public int Hide()
         {
-            if (_form != null && _form.Visible)
+            if (_form.Visible)
             {
                 _form.Hide();
                 Program.Print("[window] ", "hidden: " + _form.Text);
@@ -115,7 +127,7 @@ namespace VSHost
             return S_OK;
         }
 
-        public int IsVisible() { return _form != null && _form.Visible ? S_OK : S_FALSE; }
+        public int IsVisible() { return _form.Visible ? S_OK : S_FALSE; }
 
         public int IsOnScreen(out int onScreen)
         {
