@@ -10,10 +10,13 @@
 // A step is a package command, by its handler's name (ExecCheckOut) or its id (260), run on the
 // items named after it (the Solution Explorer selection: "solution", a project's name, or a
 // file's path from the solution's folder); or an action of the editor: edit FILE, save FILE,
-// add FILE, remove FILE, rename FILE NEWNAME, options [NAME=VALUE ...], close. With no step on
+// add FILE, remove FILE, rename FILE NEWNAME, options [NAME=VALUE ...], close, window (print
+// what the shown tool windows list), press TEXT [ROW ...] (press a tool window button on those
+// rows). With no step on
 // the command line, steps are read one per line from standard input. --answer queues the button
 // for the next message box or dialog; --comment is typed into the dialogs' comment box; --check,
-// --click and --select check, click and select things in the next dialog (see Dialogs.cs).
+// --click and --select check, click and select things in the next dialog (see Dialogs.cs);
+// --close-during=TEXT asks for the solution to close when the Output pane shows TEXT.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Design;
@@ -55,6 +58,7 @@ namespace VSHost
         private static HostMonitorSelection _selection;
         private static HostTrackProjectDocuments _documents;
         private static readonly Dictionary<string, string> _pendingEdits = new Dictionary<string, string>();
+        private static string _closeDuring;
 
         [STAThread]
         public static int Main(string[] args)
@@ -207,6 +211,21 @@ namespace VSHost
         }
 
         /// <summary>
+        /// With --close-during=TEXT, the user asks for the solution to close when the Output pane
+        /// shows TEXT, that is while the command that writes it runs.
+        /// </summary>
+        public static void OnOutput(string text)
+        {
+            if (_closeDuring == null || !text.Contains(_closeDuring))
+                return;
+            _closeDuring = null;
+            int cancel = 0;
+            foreach (IVsSolutionEvents sink in SolutionEvents)
+                sink.OnQueryCloseSolution(null, ref cancel);
+            Print("[host] ", "close asked for while the command runs: " + (cancel != 0 ? "refused" : "allowed"));
+        }
+
+        /// <summary>
         /// Asks the package whether its solution properties changed and writes them if so.
         /// </summary>
         public static void SaveSolutionProperties()
@@ -239,6 +258,11 @@ namespace VSHost
                 if (token.StartsWith("--check="))
                 {
                     Dialogs.Check(token.Substring(8));
+                    continue;
+                }
+                if (token.StartsWith("--close-during="))
+                {
+                    _closeDuring = token.Substring(15);
                     continue;
                 }
                 if (token.StartsWith("--click="))

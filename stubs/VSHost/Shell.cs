@@ -183,6 +183,7 @@ namespace VSHost
         public int OutputStringThreadSafe(string text)
         {
             Program.Print("[" + _name + "] ", text);
+            Program.OnOutput(text);
             return S_OK;
         }
 
