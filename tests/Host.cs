@@ -35,6 +35,19 @@ namespace Tests
             Directory.CreateDirectory(_home);
         }
 
+        /// <summary>
+        /// A demo whose solution a first run has added to source control, with these lines in the
+        /// server's settings.
+        /// </summary>
+        public static Demo Added(params string[] settings)
+        {
+            Demo demo = new Demo();
+            foreach (string setting in settings)
+                demo.Setting(setting);
+            demo.Run("ExecAdd", "solution");
+            return demo;
+        }
+
         public string FilePath(string item) { return Path.Combine(Dir, item); }
 
         /// <summary>

@@ -9,13 +9,6 @@ namespace Tests
     /// </summary>
     public class ScmJobTests
     {
-        private static Demo Added()
-        {
-            Demo demo = new Demo();
-            demo.Run("ExecAdd", "solution");
-            return demo;
-        }
-
         [Fact]
         public void AddSolutionStoresVersionOneOfEveryFile()
         {
@@ -56,7 +49,7 @@ namespace Tests
         [Fact]
         public void GetWritesTheNewestVersion()
         {
-            Demo demo = Added();
+            Demo demo = Demo.Added();
             File.SetAttributes(demo.FilePath("App/a.cs"), FileAttributes.Normal);
             File.WriteAllText(demo.FilePath("App/a.cs"), "changed here");
 
@@ -69,7 +62,7 @@ namespace Tests
         [Fact]
         public void GetLatestRecursiveGetsEveryFile()
         {
-            Demo demo = Added();
+            Demo demo = Demo.Added();
             File.Delete(demo.FilePath("App/b.cs"));
 
             demo.Run("ExecGetLatestRecursive", "solution");
@@ -80,7 +73,7 @@ namespace Tests
         [Fact]
         public void CheckOutMakesTheFileWritable()
         {
-            Demo demo = Added();
+            Demo demo = Demo.Added();
             string output = demo.Run("ExecCheckOut", "App/a.cs");
 
             Assert.Contains("[glyph] App/a.cs: checkedoutexclusive", output);
@@ -91,7 +84,7 @@ namespace Tests
         [Fact]
         public void CheckInStoresTheNewVersionWithItsComment()
         {
-            Demo demo = Added();
+            Demo demo = Demo.Added();
             demo.Run("ExecCheckOut", "App/a.cs", "edit", "App/a.cs", "save", "App/a.cs", "--comment=fixed the class", "ExecCheckIn", "App/a.cs");
             string edited = File.ReadAllText(demo.FilePath("App/a.cs"));
             File.SetAttributes(demo.FilePath("App/a.cs"), FileAttributes.Normal);
@@ -107,7 +100,7 @@ namespace Tests
         [Fact]
         public void UndoCheckOutPutsBackTheNewestVersion()
         {
-            Demo demo = Added();
+            Demo demo = Demo.Added();
             string output = demo.Run("ExecCheckOut", "App/a.cs", "edit", "App/a.cs", "save", "App/a.cs", "ExecUndoCheckOut", "App/a.cs");
 
             Assert.Contains("Undo checkout processing complete.", output);
@@ -119,7 +112,7 @@ namespace Tests
         [Fact]
         public void RefreshShowsAnotherUsersCheckOut()
         {
-            Demo demo = Added();
+            Demo demo = Demo.Added();
             File.WriteAllText(demo.Record("App/b.cs/checkout"), "bob\n");
 
             string output = demo.Run("ExecRefresh");
@@ -130,7 +123,7 @@ namespace Tests
         [Fact]
         public void RenameAndRemoveReachTheServer()
         {
-            Demo demo = Added();
+            Demo demo = Demo.Added();
             demo.Run("rename", "App/a.cs", "c.cs", "remove", "App/b.cs");
 
             Assert.True(File.Exists(demo.Record("App/c.cs/1")));
@@ -141,7 +134,7 @@ namespace Tests
         [Fact]
         public void EditChecksOutAutomaticallyWhenTheOptionsSaySo()
         {
-            Demo demo = Added();
+            Demo demo = Demo.Added();
             string output = demo.Run("options", "comboBoxOnEdit=2", "edit", "App/a.cs");
 
             Assert.Contains("[editor] edit App/a.cs: allowed", output);
@@ -151,7 +144,7 @@ namespace Tests
         [Fact]
         public void SaveChecksOutAutomaticallyWhenTheOptionsSaySo()
         {
-            Demo demo = Added();
+            Demo demo = Demo.Added();
             string output = demo.Run("options", "comboBoxOnEdit=3", "checkBoxAllowItemsToBeEdited=true", "comboBoxOnSave=1",
                 "edit", "App/a.cs", "save", "App/a.cs");
 
@@ -164,7 +157,7 @@ namespace Tests
         [Fact]
         public void CheckOutOfAFileAnotherUserHoldsIsRefused()
         {
-            Demo demo = Added();
+            Demo demo = Demo.Added();
             File.WriteAllText(demo.Record("App/a.cs/checkout"), "bob\n");
 
             string output = demo.Run("ExecCheckOut", "App/a.cs");
@@ -177,7 +170,7 @@ namespace Tests
         [Fact]
         public void CheckInKeepsTheFileWritableOnlyWhenKeptCheckedOut()
         {
-            Demo demo = Added();
+            Demo demo = Demo.Added();
             demo.Run("ExecCheckOut", "App/a.cs", "App/b.cs", "--check=Keep all checked out", "ExecCheckIn", "App/a.cs", "ExecCheckIn", "App/b.cs");
 
             Assert.False(demo.IsReadOnly("App/a.cs"));
@@ -189,7 +182,7 @@ namespace Tests
         [Fact]
         public void CommandsAreOfferedForTheStateOfTheSelection()
         {
-            Demo demo = Added();
+            Demo demo = Demo.Added();
             string output = demo.Run("ExecCheckIn", "App/a.cs", "ExecCheckOut", "App/a.cs", "ExecCheckOut", "App/a.cs");
 
             Assert.Contains("[host] ExecCheckIn is not available for this selection", output);

@@ -11,14 +11,7 @@ namespace Tests
     /// </summary>
     public class ScmToolTests
     {
-        private static Demo Added(params string[] settings)
-        {
-            Demo demo = new Demo();
-            foreach (string setting in settings)
-                demo.Setting(setting);
-            demo.Run("ExecAdd", "solution");
-            return demo;
-        }
+        private const string Workflow = "state 1 New\nstate 2 Review\nstate 3 Done\ntransition 1 2\ntransition 2 3\n";
 
         private static string[] CheckInEdit(string item, string comment)
         {
@@ -28,7 +21,7 @@ namespace Tests
         [Fact]
         public void LabelMarksTheNewestVersion()
         {
-            Demo demo = Added("label=Release 1");
+            Demo demo = Demo.Added("label=Release 1");
             string output = demo.Run("ExecLabel", "App/a.cs");
 
             Assert.Contains("Labeling completed successfully.", output);
@@ -38,7 +31,7 @@ namespace Tests
         [Fact]
         public void DifferencesShowTheEditedLines()
         {
-            Demo demo = Added();
+            Demo demo = Demo.Added();
             string output = demo.Run("ExecCheckOut", "App/a.cs", "edit", "App/a.cs", "save", "App/a.cs", "ExecDifferences", "App/a.cs");
 
             Assert.Contains("[server] + 7: // edited", output);
@@ -47,7 +40,7 @@ namespace Tests
         [Fact]
         public void AnnotateShowsTheVersionOfEachLine()
         {
-            Demo demo = Added();
+            Demo demo = Demo.Added();
             demo.Run(CheckInEdit("App/a.cs", "second"));
             string output = demo.Run("ExecAnnotate", "App/a.cs");
 
@@ -58,7 +51,7 @@ namespace Tests
         [Fact]
         public void MergeBringsInTheServersChanges()
         {
-            Demo demo = Added();
+            Demo demo = Demo.Added();
             demo.Run("ExecCheckOut", "App/a.cs", "edit", "App/a.cs", "save", "App/a.cs");
             // Another user's check-in: version 2 changes the first line.
             File.WriteAllText(demo.Record("App/a.cs/2"), File.ReadAllText(demo.Record("App/a.cs/1")).Replace("namespace App", "namespace App2"));
@@ -75,7 +68,7 @@ namespace Tests
         [Fact]
         public void AttachToIssueUsesTheIssueTrackerTheServerNames()
         {
-            Demo demo = Added("testtrack=1", "issue=42");
+            Demo demo = Demo.Added("testtrack=1", "issue=42");
             string output = demo.Run("ExecAttachToTTPro", "App/a.cs");
 
             Assert.Contains("attached", output);
@@ -85,8 +78,8 @@ namespace Tests
         [Fact]
         public void ChangeStateMovesAFileAlongTheWorkflow()
         {
-            Demo demo = Added("change_state=Review");
-            File.WriteAllText(Path.Combine(demo.Server, "workflow"), "state 1 New\nstate 2 Review\nstate 3 Done\ntransition 1 2\ntransition 2 3\n");
+            Demo demo = Demo.Added("change_state=Review");
+            File.WriteAllText(Path.Combine(demo.Server, "workflow"), Workflow);
 
             string output = demo.Run("ExecChangeState", "App/a.cs", "ExecProperties", "App/a.cs");
 
@@ -97,7 +90,7 @@ namespace Tests
         [Fact]
         public void PropertiesShowTheServerRecord()
         {
-            Demo demo = Added();
+            Demo demo = Demo.Added();
             string output = demo.Run("ExecCheckOut", "App/a.cs", "ExecProperties", "App/a.cs");
 
             Assert.Contains("[server]   repository: Mainline/Demo/App", output);
@@ -108,7 +101,7 @@ namespace Tests
         [Fact]
         public void ChangelistsListTheUsersPendingChanges()
         {
-            Demo demo = Added();
+            Demo demo = Demo.Added();
             string output = demo.Run("ExecCheckOut", "App/b.cs", "ExecViewChangelists");
 
             Assert.Contains("[server] pending changes of root:", output);
@@ -118,7 +111,7 @@ namespace Tests
         [Fact]
         public void ShowInClientAndLaunchClientNameWhatTheyWouldOpen()
         {
-            Demo demo = Added();
+            Demo demo = Demo.Added();
             string output = demo.Run("ExecShowInSurround", "App/a.cs", "ExecLaunchSurround");
 
             Assert.Contains("[server] the client would show Mainline/Mainline/Demo/App/a.cs", output);
@@ -128,7 +121,7 @@ namespace Tests
         [Fact]
         public void OpenFromSourceControlGetsAndOpensTheSolution()
         {
-            Demo demo = Added();
+            Demo demo = Demo.Added();
             string copy = demo.Dir + "-copy";
             demo.Setting("open_repository=Mainline/Demo");
             demo.Setting("open_folder=" + copy);
@@ -142,7 +135,7 @@ namespace Tests
         [Fact]
         public void AddProjectFromSourceControlAddsItToTheSolution()
         {
-            Demo demo = Added();
+            Demo demo = Demo.Added();
             demo.Setting("open_repository=Mainline/Demo/App");
             demo.Setting("open_folder=" + Path.Combine(demo.Dir, "Copy"));
 
@@ -155,7 +148,7 @@ namespace Tests
         [Fact]
         public void BindUnbindDialogBindsAProjectElsewhere()
         {
-            Demo demo = Added("browse_repository=Mainline/Other");
+            Demo demo = Demo.Added("browse_repository=Mainline/Other");
             string output = demo.Run("--select=App.csproj", "--answer=Bind...,OK", "ExecBindUnbind");
 
             Assert.Contains("[dialog] Bind / Unbind:", output);
@@ -165,7 +158,7 @@ namespace Tests
         [Fact]
         public void AdvancedOptionsComeFromTheServer()
         {
-            Demo demo = Added("advanced_2=exclusive");
+            Demo demo = Demo.Added("advanced_2=exclusive");
             string output = demo.Run("--click=Advanced...", "ExecCheckOut", "App/a.cs");
 
             Assert.Contains("[server] advanced options for command 2: exclusive", output);
@@ -176,7 +169,7 @@ namespace Tests
         [Fact]
         public void HistoryListsVersionsNewestFirstWithTheirComments()
         {
-            Demo demo = Added();
+            Demo demo = Demo.Added();
             demo.Run(CheckInEdit("App/a.cs", "second change"));
             string output = demo.Run("ExecViewHistory", "App/a.cs");
 
@@ -189,8 +182,8 @@ namespace Tests
         [Fact]
         public void ATransitionTheWorkflowDoesNotAllowIsRefused()
         {
-            Demo demo = Added("change_state=Done");
-            File.WriteAllText(Path.Combine(demo.Server, "workflow"), "state 1 New\nstate 2 Review\nstate 3 Done\ntransition 1 2\ntransition 2 3\n");
+            Demo demo = Demo.Added("change_state=Done");
+            File.WriteAllText(Path.Combine(demo.Server, "workflow"), Workflow);
 
             string output = demo.Run("ExecChangeState", "App/a.cs", "ExecProperties", "App/a.cs");
 
@@ -201,7 +194,7 @@ namespace Tests
         [Fact]
         public void AttachToIssueIsOfferedOnlyWithAnIssueTracker()
         {
-            Demo demo = Added();
+            Demo demo = Demo.Added();
             string output = demo.Run("ExecAttachToTTPro", "App/a.cs");
 
             Assert.Contains("[host] ExecAttachToTTPro is not available for this selection", output);

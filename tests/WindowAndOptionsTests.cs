@@ -10,17 +10,10 @@ namespace Tests
     /// </summary>
     public class WindowAndOptionsTests
     {
-        private static Demo Added()
-        {
-            Demo demo = new Demo();
-            demo.Run("ExecAdd", "solution");
-            return demo;
-        }
-
         [Fact]
         public void PendingWindowListsCheckedOutAndAddedFilesOnly()
         {
-            Demo demo = Added();
+            Demo demo = Demo.Added();
             string output = demo.Run("add", "App/d.cs", "ExecCheckOut", "App/a.cs", "edit", "App/a.cs", "save", "App/a.cs", "299", "window");
 
             Assert.Contains("a.cs  Content", output);
@@ -31,7 +24,7 @@ namespace Tests
         [Fact]
         public void PendingWindowButtonsRunThroughThePackage()
         {
-            Demo demo = Added();
+            Demo demo = Demo.Added();
             demo.Run("add", "App/d.cs", "ExecCheckOut", "App/a.cs", "edit", "App/a.cs", "save", "App/a.cs");
 
             string output = demo.Run("299", "press", "Differences", "a.cs", "press", "Undo Check Out", "a.cs",
@@ -47,7 +40,7 @@ namespace Tests
         [Fact]
         public void OptionsAreSavedAndReadBackAtTheNextStart()
         {
-            Demo demo = Added();
+            Demo demo = Demo.Added();
             demo.Run("options", "checkBoxNoShowCheckIn=true");
 
             string output = demo.Run("ExecCheckOut", "App/a.cs", "edit", "App/a.cs", "save", "App/a.cs", "ExecCheckIn", "App/a.cs");
@@ -59,7 +52,7 @@ namespace Tests
         [Fact]
         public void CheckInDialogIsShownUntilTheUserAsksNotToSeeIt()
         {
-            Demo demo = Added();
+            Demo demo = Demo.Added();
             string first = demo.Run("ExecCheckOut", "App/a.cs", "edit", "App/a.cs", "save", "App/a.cs",
                 "--check=Do not show this dialog again", "ExecCheckIn", "App/a.cs");
             string second = demo.Run("ExecCheckOut", "App/a.cs", "edit", "App/a.cs", "save", "App/a.cs", "ExecCheckIn", "App/a.cs");
@@ -72,7 +65,7 @@ namespace Tests
         [Fact]
         public void SolutionOpenGetsEverythingAndCloseChecksInEverythingWhenTheOptionsSaySo()
         {
-            Demo demo = Added();
+            Demo demo = Demo.Added();
             demo.Run("options", "checkBoxGetEverythingOnOpen=true", "checkBoxCheckInEverythingOnClose=true");
             File.SetAttributes(demo.FilePath("App/b.cs"), FileAttributes.Normal);
             File.WriteAllText(demo.FilePath("App/b.cs"), "changed");
@@ -98,7 +91,7 @@ namespace Tests
         [Fact]
         public void ExcludedFileIsKeptInTheSolutionUntilIncludedAgain()
         {
-            Demo demo = Added();
+            Demo demo = Demo.Added();
             demo.Run("add", "App/e.cs", "ExcludeFromSurround", "App/e.cs");
             Assert.Contains("SurroundNumberOfExcludedFiles = 1", File.ReadAllText(demo.FilePath("Demo.sln")));
 
@@ -112,7 +105,7 @@ namespace Tests
         [Fact]
         public void AddedSolutionIsStillBoundWhenOpenedAgain()
         {
-            Demo demo = Added();
+            Demo demo = Demo.Added();
             string output = demo.Run();
 
             Assert.Contains("Connect - OK", output);

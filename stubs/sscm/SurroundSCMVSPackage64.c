@@ -783,17 +783,24 @@ int VsipHistory(Session *s, void *window, const char *path, BOOL isFile, BOOL al
     return cmdStat_OK;
 }
 
+/* A working file's server record and its newest version, for the windows that show versions. */
+static int versioned_record(const char *path, char *file, char *record, int *newest)
+{
+    unix_path(path, file, 4096);
+    if (!server_record(file, record, 4200))
+        return cmdStat_SCM_NoWorkingDir;
+    *newest = record_version(record);
+    return *newest == 0 ? cmdStat_SCM_FileNotFound : cmdStat_OK;
+}
+
 /* The differences window: the lines of the newest version the working file changes. */
 int VsipDiff(Session *s, void *window, const char *path, BOOL isFile)
 {
     NEEDS_SESSION(s);
     char file[4096], record[4200];
-    unix_path(path, file, sizeof file);
-    if (!server_record(file, record, sizeof record))
-        return cmdStat_SCM_NoWorkingDir;
-    int version = record_version(record);
-    if (version == 0)
-        return cmdStat_SCM_FileNotFound;
+    int version, code = versioned_record(path, file, record, &version);
+    if (code != cmdStat_OK)
+        return code;
     Lines server = version_lines(record, version), working = read_lines(file);
     say("differences between version %d and %s:", version, file);
     print_diff(&server, &working);
@@ -807,12 +814,9 @@ int VsipAnnotate(Session *s, void *window, const char *path)
 {
     NEEDS_SESSION(s);
     char file[4096], record[4200];
-    unix_path(path, file, sizeof file);
-    if (!server_record(file, record, sizeof record))
-        return cmdStat_SCM_NoWorkingDir;
-    int newest = record_version(record);
-    if (newest == 0)
-        return cmdStat_SCM_FileNotFound;
+    int newest, code = versioned_record(path, file, record, &newest);
+    if (code != cmdStat_OK)
+        return code;
     Lines previous = version_lines(record, 1);
     int *origin = malloc(sizeof(int) * (previous.count + 1));
     for (int i = 0; i < previous.count; i++)
@@ -868,12 +872,10 @@ int VsipMerge(Session *s, void *window, const char *path)
 {
     NEEDS_SESSION(s);
     char file[4096], record[4200];
-    unix_path(path, file, sizeof file);
-    if (!server_record(file, record, sizeof record))
-        return cmdStat_SCM_NoWorkingDir;
-    int newest = record_version(record), base = work_version(file);
-    if (newest == 0)
-        return cmdStat_SCM_FileNotFound;
+    int newest, code = versioned_record(path, file, record, &newest);
+    if (code != cmdStat_OK)
+        return code;
+    int base = work_version(file);
     if (base == 0 || base == newest) {
         say("%s: nothing to merge (based on version %d)", file, newest);
         return cmdStat_OK;
