@@ -14,10 +14,11 @@ namespace Tests
         public void PendingWindowListsCheckedOutAndAddedFilesOnly()
         {
             Demo demo = Demo.Added();
-            string output = demo.Run("add", "App/d.cs", "ExecCheckOut", "App/a.cs", "edit", "App/a.cs", "save", "App/a.cs", "299", "window");
+            string output = demo.Run("add", "App/d.cs", "ExecCheckOut", "App/a.cs", "edit", "App/a.cs", "save", "App/a.cs", "299", "window", "press", "Flat View", "window");
 
             Assert.Contains("a.cs  Content", output);
             Assert.Contains("d.cs  Newly added file", output);
+            Assert.Contains("[window]   [x] a.cs  Content", output);
             Assert.DoesNotContain("b.cs  ", output.Substring(output.IndexOf("[step] window")));
         }
 
@@ -27,10 +28,12 @@ namespace Tests
             Demo demo = Demo.Added();
             demo.Run("add", "App/d.cs", "ExecCheckOut", "App/a.cs", "edit", "App/a.cs", "save", "App/a.cs");
 
-            string output = demo.Run("299", "press", "Differences", "a.cs", "press", "Undo Check Out", "a.cs",
+            string output = demo.Run("299", "press", "Differences", "a.cs", "press", "Open", "a.cs", "press", "Advanced...", "a.cs", "press", "Undo Check Out", "a.cs",
                 "--comment=new file", "press", "Check In", "d.cs", "window");
 
             Assert.Contains("[server] + 7: // edited", output);
+            Assert.Contains("[editor] opened App/a.cs", output);
+            Assert.Contains("[server] advanced options for command 3", output);
             Assert.Equal(File.ReadAllText(demo.Record("App/a.cs/1")), File.ReadAllText(demo.FilePath("App/a.cs")));
             Assert.False(File.Exists(demo.Record("App/a.cs/checkout")));
             Assert.Contains("\tnew file", File.ReadAllText(demo.Record("App/d.cs/log")));

@@ -408,7 +408,8 @@ namespace VSHost
 
         /// <summary>
         /// "window" prints what the shown tool windows list; "press TEXT [ROW ...]" selects those
-        /// rows (by name) in the shown tool windows and presses their button or menu item TEXT.
+        /// rows (by name) in the shown tool windows and presses their button, menu item or right-click
+        /// menu item TEXT.
         /// </summary>
         private static void ToolWindows(string action, List<string> items)
         {
@@ -431,7 +432,14 @@ namespace VSHost
                 TextBox comment = controls.OfType<TextBox>().FirstOrDefault(t => t.Name == "textBoxComments");
                 if (comment != null && Dialogs.Comment != null)
                     comment.Text = Dialogs.Comment;
+                // The buttons, then the right-click menu, which is opened first as a user does.
                 ToolStripItem button = controls.OfType<ToolStrip>().SelectMany(t => Dialogs.Items(t.Items)).FirstOrDefault(i => i.Text == items[0]);
+                Control owner = controls.FirstOrDefault(c => c.ContextMenuStrip != null && c.ContextMenuStrip.Items.Cast<ToolStripItem>().Any(i => i.Text == items[0]));
+                if (button == null && owner != null)
+                {
+                    owner.ContextMenuStrip.Show(owner, System.Drawing.Point.Empty);
+                    button = owner.ContextMenuStrip.Items.Cast<ToolStripItem>().First(i => i.Text == items[0]);
+                }
                 if (button != null)
                 {
                     Print("[window] ", (button.Enabled ? "pressed " : "not enabled: ") + items[0]);
