@@ -60,12 +60,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
 			foreach (SSCMVSIPListViewItem item in _listView.CheckedItems)
 			{
-				SSCMVSIPNode node = item.TwinNode;
-				List<string> files = new List<string>();
-				files.Add(node.Path + "\\" + node.Text);
-				if (item.ChildFiles != null)
-					files.AddRange(item.ChildFiles);
-
+				List<string> files = SSCMVSIPCheckOutDialog.RowFiles(item);
 				Hashtable table = item.FileIsNew ? _filesAdded : _filesCheckedOut;
 				if (!table.ContainsKey(item.Project))
 					table[item.Project] = new List<string>();

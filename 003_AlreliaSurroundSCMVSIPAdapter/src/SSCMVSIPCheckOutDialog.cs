@@ -60,13 +60,20 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 			List<string> files = new List<string>();
 
 			foreach (SSCMVSIPListViewItem item in listView.CheckedItems)
-			{
-				SSCMVSIPNode node = item.TwinNode;
-				files.Add(node.Path + "\\" + node.Text);
+				files.AddRange(RowFiles(item));
+			return files;
+		}
 
-				if (item.ChildFiles != null)
-					files.AddRange(item.ChildFiles);
-			}
+		/// <summary>
+		/// A row's own file, then its child files.
+		/// </summary>
+		internal static List<string> RowFiles(SSCMVSIPListViewItem item)
+		{
+			SSCMVSIPNode node = item.TwinNode;
+			List<string> files = new List<string>();
+			files.Add(node.Path + "\\" + node.Text);
+			if (item.ChildFiles != null)
+				files.AddRange(item.ChildFiles);
 			return files;
 		}
 

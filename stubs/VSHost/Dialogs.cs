@@ -84,8 +84,7 @@ namespace VSHost
                     : choice.Name + ": " + choice.Text);
             foreach (ListView list in controls.OfType<ListView>().Where(l => l.Visible))
                 foreach (ListViewItem item in list.Items)
-                    Program.Print("[dialog]   ", (list.CheckBoxes ? (item.Checked ? "[x] " : "[ ] ") : "")
-                        + string.Join("  ", item.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text)));
+                    Program.Print("[dialog]   ", Row(item));
             foreach (string check in _checks.ToList())
             {
                 CheckBox box = controls.OfType<CheckBox>().FirstOrDefault(c => c.Text == check);
@@ -136,6 +135,15 @@ namespace VSHost
                 if (button != null)
                     form.BeginInvoke((MethodInvoker)button.PerformClick);
             }
+        }
+
+        /// <summary>
+        /// A list row as the user sees it: its check box, then its cells.
+        /// </summary>
+        public static string Row(ListViewItem row)
+        {
+            return (row.ListView.CheckBoxes ? (row.Checked ? "[x] " : "[ ] ") : "")
+                + string.Join("  ", row.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(c => c.Text));
         }
 
         private static IEnumerable<ToolStripMenuItem> MenuItems(ToolStripItemCollection items)

@@ -136,11 +136,9 @@ namespace VSHost
                 _services.As<Microsoft.VisualStudio.Shell.Interop.COMAsyncServiceProvider.IAsyncServiceProvider>(),
                 _services.As<IProfferAsyncService>(), null).Wait();
 
-            Type providerType = _package.GetType().GetCustomAttributes(typeof(ProvideServiceAttribute), true)
-                .Cast<ProvideServiceAttribute>().Select(a => a.Service).First(t => typeof(IVsSccProvider).IsAssignableFrom(t));
             Print("[host] ", "package loaded; source control provider registered: " + (register.Registered != Guid.Empty));
             int result = Provider<IVsSccProvider>().SetActive();
-            Print("[host] ", "provider " + providerType.Name + " active: " + (result == VSConstants.S_OK));
+            Print("[host] ", "provider " + ProviderType().Name + " active: " + (result == VSConstants.S_OK));
         }
 
         /// <summary>
@@ -148,9 +146,16 @@ namespace VSHost
         /// </summary>
         private static T Provider<T>() where T : class
         {
-            Type providerType = _package.GetType().GetCustomAttributes(typeof(ProvideServiceAttribute), true)
+            return _services.Get(ProviderType().GUID) as T;
+        }
+
+        /// <summary>
+        /// The source control provider service the package declares.
+        /// </summary>
+        private static Type ProviderType()
+        {
+            return _package.GetType().GetCustomAttributes(typeof(ProvideServiceAttribute), true)
                 .Cast<ProvideServiceAttribute>().Select(a => a.Service).First(t => typeof(IVsSccProvider).IsAssignableFrom(t));
-            return _services.Get(providerType.GUID) as T;
         }
 
         private static IEnumerable<IVsSolutionEvents> SolutionEvents
@@ -185,15 +190,10 @@ namespace VSHost
         /// </summary>
         internal static bool CloseSolution()
         {
-            foreach (IVsSolutionEvents sink in SolutionEvents)
+            if (CloseRefused())
             {
-                int cancel = 0;
-                sink.OnQueryCloseSolution(null, ref cancel);
-                if (cancel != 0)
-                {
-                    Print("[host] ", "the solution was not closed: the package refused");
-                    return false;
-                }
+                Print("[host] ", "the solution was not closed: the package refused");
+                return false;
             }
             SaveSolutionProperties();
             ((IVsPersistSolutionOpts)_package).SaveUserOptions(_solution.As<IVsSolutionPersistence>());
@@ -219,10 +219,22 @@ namespace VSHost
             if (_closeDuring == null || !text.Contains(_closeDuring))
                 return;
             _closeDuring = null;
-            int cancel = 0;
+            Print("[host] ", "close asked for while the command runs: " + (CloseRefused() ? "refused" : "allowed"));
+        }
+
+        /// <summary>
+        /// Asks the package whether the solution may close, as Visual Studio does before closing it.
+        /// </summary>
+        private static bool CloseRefused()
+        {
             foreach (IVsSolutionEvents sink in SolutionEvents)
+            {
+                int cancel = 0;
                 sink.OnQueryCloseSolution(null, ref cancel);
-            Print("[host] ", "close asked for while the command runs: " + (cancel != 0 ? "refused" : "allowed"));
+                if (cancel != 0)
+                    return true;
+            }
+            return false;
         }
 
         /// <summary>
@@ -423,8 +435,7 @@ namespace VSHost
                 {
                     Print("[window] ", form.Text + ":");
                     foreach (ListViewItem row in lists.SelectMany(l => l.Items.Cast<ListViewItem>()))
-                        Print("[window]   ", (row.ListView.CheckBoxes ? (row.Checked ? "[x] " : "[ ] ") : "") +
-                            string.Join("  ", row.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(c => c.Text)));
+                        Print("[window]   ", Dialogs.Row(row));
                     continue;
                 }
                 foreach (ListViewItem row in lists.SelectMany(l => l.Items.Cast<ListViewItem>()))
