@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Threading.Tasks;
 
 namespace Tests
 {
@@ -67,15 +68,18 @@ namespace Tests
             start.UseShellExecute = false;
             start.RedirectStandardOutput = true;
             start.RedirectStandardInput = true;
+            start.RedirectStandardError = true;
             start.EnvironmentVariables["MONO_IOMAP"] = "all";
             start.EnvironmentVariables["SSCM_SERVER_ROOT"] = Server;
             start.EnvironmentVariables["HOME"] = _home;
             using (Process host = Process.Start(start))
             {
                 host.StandardInput.Close();
+                Task<string> error = host.StandardError.ReadToEndAsync();
                 string output = host.StandardOutput.ReadToEnd();
                 host.WaitForExit();
-                return output;
+                // A failing run says why.
+                return host.ExitCode == 0 ? output : output + error.Result + "[exit code " + host.ExitCode + "]\n";
             }
         }
     }

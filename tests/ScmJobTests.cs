@@ -47,6 +47,21 @@ namespace Tests
         }
 
         [Fact]
+        public void UnknownUserFailsToConnectAndTheHostClosesCleanly()
+        {
+            Demo demo = Demo.Added("user=bob");
+            File.WriteAllText(Path.Combine(demo.Server, "users"), "alice s3cret\n");
+            // The package ends its session after the failed connect, and again at close; a
+            // library that touched the ended session crashed some runs, not all.
+            for (int run = 0; run < 3; run++)
+            {
+                string output = demo.Run();
+                Assert.Contains("Connect - Error: Unknown user", output);
+                Assert.EndsWith("[host] closed Demo.sln\n", output);
+            }
+        }
+
+        [Fact]
         public void GetWritesTheNewestVersion()
         {
             Demo demo = Demo.Added();
@@ -187,6 +202,17 @@ namespace Tests
 
             Assert.Contains("[host] ExecCheckIn is not available for this selection", output);
             Assert.Contains("[host] ExecCheckOut is not available for this selection", output);
+        }
+
+        [Fact]
+        public void CommandsThePackageHidesDoNotRun()
+        {
+            Demo demo = Demo.Added();
+            string output = demo.Run("ExecAdd", "solution", "ExcludeFromSurround", "App");
+
+            Assert.Contains("[host] ExecAdd is not available for this selection", output);
+            Assert.Contains("[host] ExcludeFromSurround is not available for this selection", output);
+            Assert.DoesNotContain("already exists", output);
         }
     }
 }

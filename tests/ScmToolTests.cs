@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using Xunit;
 
@@ -48,21 +49,40 @@ namespace Tests
             Assert.Contains("[server]   2: // edited", output);
         }
 
-        [Fact]
-        public void MergeBringsInTheServersChanges()
+        /// <summary>
+        /// An added demo whose a.cs is checked out and edited (a last line added) here, while another
+        /// user checks in version 2, made from version 1 by the change.
+        /// </summary>
+        private static Demo EditedWhileAnotherChecksIn(Func<string, string> change)
         {
             Demo demo = Demo.Added();
             demo.Run("ExecCheckOut", "App/a.cs", "edit", "App/a.cs", "save", "App/a.cs");
-            // Another user's check-in: version 2 changes the first line.
-            File.WriteAllText(demo.Record("App/a.cs/2"), File.ReadAllText(demo.Record("App/a.cs/1")).Replace("namespace App", "namespace App2"));
-            File.AppendAllText(demo.Record("App/a.cs/log"), "2\tbob\t2026-01-01 00:00:00\trenamed\n");
+            File.WriteAllText(demo.Record("App/a.cs/2"), change(File.ReadAllText(demo.Record("App/a.cs/1"))));
+            File.AppendAllText(demo.Record("App/a.cs/log"), "2\tbob\t2026-01-01 00:00:00\tchanged\n");
+            return demo;
+        }
 
+        [Fact]
+        public void MergeBringsInTheServersChanges()
+        {
+            Demo demo = EditedWhileAnotherChecksIn(text => text.Replace("namespace App", "namespace App2"));
             string output = demo.Run("ExecMerge", "App/a.cs");
 
             Assert.Contains("[server] 0 conflict(s)", output);
             string merged = File.ReadAllText(demo.FilePath("App/a.cs"));
             Assert.Contains("namespace App2", merged);
             Assert.Contains("// edited", merged);
+        }
+
+        [Fact]
+        public void MergeConflictKeepsTheWorkingLinesAndSaysSo()
+        {
+            // Both sides added a last line.
+            Demo demo = EditedWhileAnotherChecksIn(text => text + "// theirs\n");
+            string output = demo.Run("ExecMerge", "App/a.cs");
+
+            Assert.Contains("Error merging file: Unresolved conflicts during merge", output);
+            Assert.DoesNotContain("// theirs", File.ReadAllText(demo.FilePath("App/a.cs")));
         }
 
         [Fact]
@@ -153,6 +173,17 @@ namespace Tests
 
             Assert.Contains("[dialog] Bind / Unbind:", output);
             Assert.Contains("\tMainline\tMainline/Other", File.ReadAllText(Path.Combine(demo.Server, "bindings")));
+        }
+
+        [Fact]
+        public void UnboundSolutionOpensAgain()
+        {
+            Demo demo = Demo.Added();
+            demo.Run("--select=Demo", "--answer=Unbind,OK", "ExecBindUnbind");
+            string output = demo.Run("window");
+
+            Assert.Contains("[step] window", output);
+            Assert.EndsWith("[host] closed Demo.sln\n", output);
         }
 
         [Fact]

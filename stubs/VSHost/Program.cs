@@ -49,6 +49,11 @@ namespace VSHost
             { "ExecAddProjectFromSurround", 279 }, { "ExecBindUnbind", 280 }, { "ExecLaunchSurround", 281 },
             { "ShowPendingChangesToolWindow", 299 }, { "ExcludeFromSurround", 300 }, { "BindToSurround", 301 },
         };
+        /// <summary>
+        /// The second command of a handler that two commands share (Add Solution and Add Project,
+        /// Attach To TestTrack and Attach To Issue).
+        /// </summary>
+        private static readonly Dictionary<int, int> Twins = new Dictionary<int, int> { { 256, 257 }, { 269, 270 } };
         private static readonly string[] Actions = { "edit", "save", "add", "remove", "rename", "options", "close", "window", "press" };
         private static readonly object _printLock = new object();
 
@@ -169,18 +174,18 @@ namespace VSHost
             Print("[host] ", "opening " + Display(_solution.FilePath));
             IVsPersistSolutionProps package = (IVsPersistSolutionProps)_package;
             foreach (string key in _solution.PropertyKeys.ToList())
-                package.ReadSolutionProps(null, null, null, key, 1, (IPropertyBag)_solution.PropertyBag(key));
+                Call("ReadSolutionProps", () => package.ReadSolutionProps(null, null, null, key, 1, (IPropertyBag)_solution.PropertyBag(key)));
             IVsSccManager2 manager = Provider<IVsSccManager2>();
             foreach (HostProject project in _solution.Projects)
             {
                 if (!string.IsNullOrEmpty(project.SccProvider))
-                    manager.RegisterSccProject(project.As<IVsSccProject2>(), project.SccProjectName, project.SccAuxPath, project.SccLocalPath, project.SccProvider);
+                    Call("RegisterSccProject", () => manager.RegisterSccProject(project.As<IVsSccProject2>(), project.SccProjectName, project.SccAuxPath, project.SccLocalPath, project.SccProvider));
                 foreach (IVsSolutionEvents sink in SolutionEvents)
-                    sink.OnAfterOpenProject(project.As<IVsHierarchy>(), 0);
+                    Call("OnAfterOpenProject", () => sink.OnAfterOpenProject(project.As<IVsHierarchy>(), 0));
             }
             foreach (IVsSolutionEvents sink in SolutionEvents)
-                sink.OnAfterOpenSolution(null, 0);
-            ((IVsPersistSolutionOpts)_package).LoadUserOptions(_solution.As<IVsSolutionPersistence>(), 0);
+                Call("OnAfterOpenSolution", () => sink.OnAfterOpenSolution(null, 0));
+            Call("LoadUserOptions", () => ((IVsPersistSolutionOpts)_package).LoadUserOptions(_solution.As<IVsSolutionPersistence>(), 0));
             Settle();
             PrintGlyphs();
         }
@@ -195,15 +200,15 @@ namespace VSHost
                 Print("[host] ", "the solution was not closed: the package refused");
                 return false;
             }
-            SaveSolutionProperties();
-            ((IVsPersistSolutionOpts)_package).SaveUserOptions(_solution.As<IVsSolutionPersistence>());
+            Call("SaveSolutionProps", SaveSolutionProperties);
+            Call("SaveUserOptions", () => ((IVsPersistSolutionOpts)_package).SaveUserOptions(_solution.As<IVsSolutionPersistence>()));
             foreach (IVsSolutionEvents sink in SolutionEvents)
-                sink.OnBeforeCloseSolution(null);
+                Call("OnBeforeCloseSolution", () => sink.OnBeforeCloseSolution(null));
             foreach (HostProject project in _solution.Projects)
                 foreach (IVsSolutionEvents sink in SolutionEvents)
-                    sink.OnBeforeCloseProject(project.As<IVsHierarchy>(), 0);
+                    Call("OnBeforeCloseProject", () => sink.OnBeforeCloseProject(project.As<IVsHierarchy>(), 0));
             foreach (IVsSolutionEvents sink in SolutionEvents)
-                sink.OnAfterCloseSolution(null);
+                Call("OnAfterCloseSolution", () => sink.OnAfterCloseSolution(null));
             Settle();
             Print("[host] ", "closed " + Display(_solution.FilePath));
             _solution.Close();
@@ -230,11 +235,27 @@ namespace VSHost
             foreach (IVsSolutionEvents sink in SolutionEvents)
             {
                 int cancel = 0;
-                sink.OnQueryCloseSolution(null, ref cancel);
+                Call("OnQueryCloseSolution", () => sink.OnQueryCloseSolution(null, ref cancel));
                 if (cancel != 0)
                     return true;
             }
             return false;
+        }
+
+        /// <summary>
+        /// Calls the package as Visual Studio does through COM: what it throws reaches Visual Studio
+        /// as a failed HRESULT, and Visual Studio goes on.
+        /// </summary>
+        public static void Call(string what, Action call)
+        {
+            try
+            {
+                call();
+            }
+            catch (Exception e)
+            {
+                Print("[host] ", what + " failed: " + e.Message);
+            }
         }
 
         /// <summary>
@@ -314,16 +335,32 @@ namespace VSHost
             _selection.Select(items.Select(Item).ToList());
             if (!int.TryParse(name, out id))
                 id = Commands[name];
-            Guid set = id == 300 || id == 301 || id >= 302 ? GuidList.guidSSCMVSIPAdapterContextCmdSet : GuidList.guidSSCMVSIPAdapterCmdSet;
-            IOleCommandTarget target = (IOleCommandTarget)_package;
-            OLECMD[] command = { new OLECMD { cmdID = (uint)id } };
-            target.QueryStatus(ref set, 1, command, IntPtr.Zero);
-            if ((command[0].cmdf & (uint)OLECMDF.OLECMDF_ENABLED) == 0)
+            // Of two commands with one handler, the package shows one at a time.
+            if (!Available(id) && Twins.ContainsKey(id))
+                id = Twins[id];
+            if (!Available(id))
             {
                 Print("[host] ", name + " is not available for this selection");
                 return;
             }
-            target.Exec(ref set, (uint)id, 0, IntPtr.Zero, IntPtr.Zero);
+            Guid set = CommandSet(id);
+            ((IOleCommandTarget)_package).Exec(ref set, (uint)id, 0, IntPtr.Zero, IntPtr.Zero);
+        }
+
+        private static Guid CommandSet(int id)
+        {
+            return id == 300 || id == 301 || id >= 302 ? GuidList.guidSSCMVSIPAdapterContextCmdSet : GuidList.guidSSCMVSIPAdapterCmdSet;
+        }
+
+        /// <summary>
+        /// Whether the package shows and enables the command: a user can click no other.
+        /// </summary>
+        private static bool Available(int id)
+        {
+            Guid set = CommandSet(id);
+            OLECMD[] command = { new OLECMD { cmdID = (uint)id } };
+            ((IOleCommandTarget)_package).QueryStatus(ref set, 1, command, IntPtr.Zero);
+            return (command[0].cmdf & (uint)OLECMDF.OLECMDF_ENABLED) != 0 && (command[0].cmdf & (uint)OLECMDF.OLECMDF_INVISIBLE) == 0;
         }
 
         private static void RunAction(string action, List<string> items)
@@ -380,13 +417,13 @@ namespace VSHost
                         File.WriteAllText(path, "// " + Path.GetFileName(path) + "\n");
                     project.SetItems(new[] { path }, new string[0]);
                     foreach (IVsTrackProjectDocumentsEvents2 sink in _documents.Sinks)
-                        sink.OnAfterAddFilesEx(1, 1, new[] { project.As<IVsProject>() }, new[] { 0 }, documents, new[] { VSADDFILEFLAGS.VSADDFILEFLAGS_NoFlags });
+                        Call("OnAfterAddFilesEx", () => sink.OnAfterAddFilesEx(1, 1, new[] { project.As<IVsProject>() }, new[] { 0 }, documents, new[] { VSADDFILEFLAGS.VSADDFILEFLAGS_NoFlags }));
                     break;
                 case "remove":
                     VSQUERYREMOVEFILERESULTS[] removeSummary = { VSQUERYREMOVEFILERESULTS.VSQUERYREMOVEFILERESULTS_RemoveOK };
                     VSQUERYREMOVEFILERESULTS[] removeResults = { VSQUERYREMOVEFILERESULTS.VSQUERYREMOVEFILERESULTS_RemoveOK };
                     foreach (IVsTrackProjectDocumentsEvents2 sink in _documents.Sinks)
-                        sink.OnQueryRemoveFiles(project.As<IVsProject>(), 1, documents, new[] { VSQUERYREMOVEFILEFLAGS.VSQUERYREMOVEFILEFLAGS_NoFlags }, removeSummary, removeResults);
+                        Call("OnQueryRemoveFiles", () => sink.OnQueryRemoveFiles(project.As<IVsProject>(), 1, documents, new[] { VSQUERYREMOVEFILEFLAGS.VSQUERYREMOVEFILEFLAGS_NoFlags }, removeSummary, removeResults));
                     if (removeSummary[0] != VSQUERYREMOVEFILERESULTS.VSQUERYREMOVEFILERESULTS_RemoveOK)
                     {
                         Print("[editor] ", "remove " + items[0] + ": refused");
@@ -394,7 +431,7 @@ namespace VSHost
                     }
                     project.SetItems(new string[0], new[] { path });
                     foreach (IVsTrackProjectDocumentsEvents2 sink in _documents.Sinks)
-                        sink.OnAfterRemoveFiles(1, 1, new[] { project.As<IVsProject>() }, new[] { 0 }, documents, new[] { VSREMOVEFILEFLAGS.VSREMOVEFILEFLAGS_NoFlags });
+                        Call("OnAfterRemoveFiles", () => sink.OnAfterRemoveFiles(1, 1, new[] { project.As<IVsProject>() }, new[] { 0 }, documents, new[] { VSREMOVEFILEFLAGS.VSREMOVEFILEFLAGS_NoFlags }));
                     Print("[editor] ", "removed " + items[0]);
                     break;
                 case "rename":
@@ -403,7 +440,7 @@ namespace VSHost
                     VSQUERYRENAMEFILERESULTS[] renameSummary = { VSQUERYRENAMEFILERESULTS.VSQUERYRENAMEFILERESULTS_RenameOK };
                     VSQUERYRENAMEFILERESULTS[] renameResults = { VSQUERYRENAMEFILERESULTS.VSQUERYRENAMEFILERESULTS_RenameOK };
                     foreach (IVsTrackProjectDocumentsEvents2 sink in _documents.Sinks)
-                        sink.OnQueryRenameFiles(project.As<IVsProject>(), 1, documents, newDocuments, new[] { VSQUERYRENAMEFILEFLAGS.VSQUERYRENAMEFILEFLAGS_NoFlags }, renameSummary, renameResults);
+                        Call("OnQueryRenameFiles", () => sink.OnQueryRenameFiles(project.As<IVsProject>(), 1, documents, newDocuments, new[] { VSQUERYRENAMEFILEFLAGS.VSQUERYRENAMEFILEFLAGS_NoFlags }, renameSummary, renameResults));
                     if (renameSummary[0] != VSQUERYRENAMEFILERESULTS.VSQUERYRENAMEFILERESULTS_RenameOK)
                     {
                         Print("[editor] ", "rename " + items[0] + ": refused");
@@ -412,7 +449,7 @@ namespace VSHost
                     File.Move(path, newPath);
                     project.SetItems(new[] { newPath }, new[] { path });
                     foreach (IVsTrackProjectDocumentsEvents2 sink in _documents.Sinks)
-                        sink.OnAfterRenameFiles(1, 1, new[] { project.As<IVsProject>() }, new[] { 0 }, documents, newDocuments, new[] { VSRENAMEFILEFLAGS.VSRENAMEFILEFLAGS_NoFlags });
+                        Call("OnAfterRenameFiles", () => sink.OnAfterRenameFiles(1, 1, new[] { project.As<IVsProject>() }, new[] { 0 }, documents, newDocuments, new[] { VSRENAMEFILEFLAGS.VSRENAMEFILEFLAGS_NoFlags }));
                     Print("[editor] ", "renamed " + items[0] + " to " + items[1]);
                     break;
             }

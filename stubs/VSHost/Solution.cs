@@ -203,7 +203,7 @@ namespace VSHost
             File.WriteAllText(FilePath, global < 0 ? text + line : text.Insert(global, line));
             Program.Print("[host] ", "added project " + added.Name);
             foreach (IVsSolutionEvents sink in EventSinks.Where(e => e != null).ToList())
-                sink.OnAfterOpenProject(added.As<IVsHierarchy>(), 1);
+                Program.Call("OnAfterOpenProject", () => sink.OnAfterOpenProject(added.As<IVsHierarchy>(), 1));
             project = Marshal.GetIUnknownForObject(added.Proxy);
             return S_OK;
         }

@@ -214,7 +214,7 @@ namespace VSHost
             uint itemid = items.Count == 1 ? items[0].itemid : items.Count == 0 ? HostSolution.NIL : unchecked((uint)-3);
             IVsMultiItemSelect multi = items.Count > 1 ? new HostMultiItemSelect(items).As<IVsMultiItemSelect>() : null;
             foreach (IVsSelectionEvents sink in Sinks)
-                sink.OnSelectionChanged(null, HostSolution.NIL, null, null, hierarchy, itemid, multi, null);
+                Program.Call("OnSelectionChanged", () => sink.OnSelectionChanged(null, HostSolution.NIL, null, null, hierarchy, itemid, multi, null));
         }
     }
 

@@ -44,12 +44,15 @@
 
 typedef int BOOL;
 
-/* Every call but VsipInitialize needs the session it made. */
-#define NEEDS_SESSION(s) if (!(s)) return cmdStat_NotInitialized
+/* Every call but VsipInitialize needs the session it made, until VsipUninitialize ends it. */
+#define NEEDS_SESSION(s) if (!(s) || (s)->ended) return cmdStat_NotInitialized
+/* A call on the server's bindings or files needs the server folder too. */
+#define NEEDS_SERVER(s) NEEDS_SESSION(s); if (!server_root()) return cmdStat_ServerNotFound
 
 typedef struct {
     char user[256];
     int connected;
+    int ended;
     char comment[1024];
 } Session;
 
@@ -86,7 +89,8 @@ int VsipResetProjectMappings(Session **context, int n, const char **names, const
 int VsipUninitialize(Session *s, const char *caller)
 {
     NEEDS_SESSION(s);
-    free(s);
+    /* The package may still call with this context; it stays allocated and answers "not initialized". */
+    s->ended = 1;
     return cmdStat_OK;
 }
 
@@ -196,7 +200,7 @@ int VsipShouldIgnorePath(Session *s, const char *path, char *ignore)
  */
 int VsipBind(Session *s, void *window, const char *path, BOOL isSolution, BOOL isWeb, char *branch, char *repo, BOOL showNew)
 {
-    NEEDS_SESSION(s);
+    NEEDS_SERVER(s);
     char file[4096], dir[4096], parent[4096], name[1024], mainline[256];
     unix_path(path, file, sizeof file);
     parent_dir(file, dir, sizeof dir);
@@ -218,7 +222,7 @@ int VsipBind(Session *s, void *window, const char *path, BOOL isSolution, BOOL i
 
 int VsipRefreshBind(Session *s, const char *path, char *branch, char *repo)
 {
-    NEEDS_SESSION(s);
+    NEEDS_SERVER(s);
     char file[4096], dir[4096];
     unix_path(path, file, sizeof file);
     parent_dir(file, dir, sizeof dir);
@@ -229,7 +233,7 @@ int VsipRefreshBind(Session *s, const char *path, char *branch, char *repo)
 
 int VsipUnbind(Session *s, const char *path)
 {
-    NEEDS_SESSION(s);
+    NEEDS_SERVER(s);
     char file[4096], dir[4096];
     unix_path(path, file, sizeof file);
     parent_dir(file, dir, sizeof dir);
@@ -239,7 +243,7 @@ int VsipUnbind(Session *s, const char *path)
 
 int VsipSetWorkingDirectory(Session *s, void *window, const char *path, const char *branch, const char *repo)
 {
-    NEEDS_SESSION(s);
+    NEEDS_SERVER(s);
     char file[4096], dir[4096];
     unix_path(path, file, sizeof file);
     parent_dir(file, dir, sizeof dir);
@@ -314,7 +318,7 @@ static int check_in_file(Session *s, const char *file, const char *record, const
 int VsipBatchCommit(Session *s, void *window, const char *root, int nAdd, const char **add, int *addCodes,
                     int nCheckIn, const char **checkIn, int *checkInCodes, BOOL keepCheckedOut)
 {
-    NEEDS_SESSION(s);
+    NEEDS_SERVER(s);
     int keep = keepCheckedOut != 0;
     each_file(s, nAdd, add, addCodes, add_file, &keep);
     return each_file(s, nCheckIn, checkIn, checkInCodes, check_in_file, &keep);
@@ -323,7 +327,7 @@ int VsipBatchCommit(Session *s, void *window, const char *root, int nAdd, const 
 int VsipCheckIn(Session *s, void *window, int n, const char **files, BOOL keepCheckedOut, const char *comment,
                 const char *options, int *codes)
 {
-    NEEDS_SESSION(s);
+    NEEDS_SERVER(s);
     int keep = keepCheckedOut != 0;
     snprintf(s->comment, sizeof s->comment, "%s", comment ? comment : "");
     return each_file(s, n, files, codes, check_in_file, &keep);
@@ -359,7 +363,7 @@ static int get_file(Session *s, const char *file, const char *record, const void
 
 int VsipGet(Session *s, void *window, int n, const char **files, const char *options, int *codes, char *logText)
 {
-    NEEDS_SESSION(s);
+    NEEDS_SERVER(s);
     Log log = { logText, (size_t)256 * (n > 0 ? n : 1) };
     int result = cmdStat_OK;
     logText[0] = 0;
@@ -386,7 +390,7 @@ static int check_out_file(Session *s, const char *file, const char *record, cons
 
 int VsipCheckOut(Session *s, void *window, int n, const char **files, const char *comment, const char *options, int *codes)
 {
-    NEEDS_SESSION(s);
+    NEEDS_SERVER(s);
     return each_file(s, n, files, codes, check_out_file, NULL);
 }
 
@@ -407,7 +411,7 @@ static int undo_check_out_file(Session *s, const char *file, const char *record,
 
 int VsipUndoCheckOut(Session *s, void *window, int n, const char **files, const char *options, int *codes)
 {
-    NEEDS_SESSION(s);
+    NEEDS_SERVER(s);
     return each_file(s, n, files, codes, undo_check_out_file, NULL);
 }
 
@@ -430,7 +434,7 @@ static int file_status(Session *s, const char *file, const char *record, const v
 
 int VsipQueryInfo(Session *s, int n, const char **files, int *status)
 {
-    NEEDS_SESSION(s);
+    NEEDS_SERVER(s);
     return each_file(s, n, files, status, file_status, NULL);
 }
 
@@ -442,7 +446,7 @@ int VsipQueryInfo(Session *s, int n, const char **files, int *status)
    as they came (no state). */
 int VsipQueryStateInfo(Session *s, unsigned n, const char **files, unsigned *workflows, unsigned *states, BOOL *canOverride)
 {
-    NEEDS_SESSION(s);
+    NEEDS_SERVER(s);
     char file[4096], record[4200];
     Workflow w;
     if (!server_workflow(&w))
@@ -460,7 +464,7 @@ int VsipQueryStateInfo(Session *s, unsigned n, const char **files, unsigned *wor
 
 int VsipGetWorkflowStateCount(Session *s, unsigned workflow, unsigned *count)
 {
-    NEEDS_SESSION(s);
+    NEEDS_SERVER(s);
     Workflow w;
     if (workflow != WORKFLOW_ID || !server_workflow(&w))
         return cmdStat_NoWorkflowDefined;
@@ -478,7 +482,7 @@ static int transition_count(const Workflow *w, unsigned state)
 
 int VsipGetWorkflowStateInfos(Session *s, unsigned workflow, unsigned count, unsigned *ids, char **names, unsigned *transitions)
 {
-    NEEDS_SESSION(s);
+    NEEDS_SERVER(s);
     Workflow w;
     if (workflow != WORKFLOW_ID || !server_workflow(&w))
         return cmdStat_NoWorkflowDefined;
@@ -492,7 +496,7 @@ int VsipGetWorkflowStateInfos(Session *s, unsigned workflow, unsigned count, uns
 
 int VsipGetWorkflowStateTransitions(Session *s, unsigned workflow, unsigned state, unsigned count, unsigned *targets)
 {
-    NEEDS_SESSION(s);
+    NEEDS_SERVER(s);
     Workflow w;
     unsigned found = 0;
     if (workflow != WORKFLOW_ID || !server_workflow(&w))
@@ -522,7 +526,7 @@ int VsipGetStates(Session *s, char **names)
    where its state has a transition to it. */
 int VsipChangeState(Session *s, void *window, int n, const char **files, const char *stateName)
 {
-    NEEDS_SESSION(s);
+    NEEDS_SERVER(s);
     char file[4096], record[4200], chosen[64];
     Workflow w;
     int target = -1, result = cmdStat_OK;
@@ -577,13 +581,13 @@ static int remove_file(Session *s, const char *file, const char *record, const v
 
 int VsipRemove(Session *s, void *window, int n, const char **files, int *codes)
 {
-    NEEDS_SESSION(s);
+    NEEDS_SERVER(s);
     return each_file(s, n, files, codes, remove_file, NULL);
 }
 
 int VsipRename(Session *s, void *window, const char *oldName, const char *newName)
 {
-    NEEDS_SESSION(s);
+    NEEDS_SERVER(s);
     char oldFile[4096], newFile[4096], oldRecord[4200], newRecord[4200], owner[256];
     unix_path(oldName, oldFile, sizeof oldFile);
     unix_path(newName, newFile, sizeof newFile);
@@ -600,7 +604,8 @@ int VsipRename(Session *s, void *window, const char *oldName, const char *newNam
 
 /* ---- what the library's own windows would show, written to standard output ---- */
 
-#define cmdStat_SCM_FileAlreadyLabeled 63
+#define cmdStat_SCM_FileAlreadyLabeled 70
+#define cmdStat_MergeConflictWarning 74
 
 static void say(const char *format, ...) __attribute__((format(printf, 1, 2)));
 static void say(const char *format, ...)
@@ -769,7 +774,7 @@ static int repository_dir(const char *dir, char *out, size_t size)
 /* The history window: a file's versions, or those of every file under a folder's repository. */
 int VsipHistory(Session *s, void *window, const char *path, BOOL isFile, BOOL allowChangeActions)
 {
-    NEEDS_SESSION(s);
+    NEEDS_SERVER(s);
     char file[4096], record[4200], dir[4096], repository[4300];
     unix_path(path, file, sizeof file);
     if (server_record(file, record, sizeof record) && record_version(record) > 0) {
@@ -796,7 +801,7 @@ static int versioned_record(const char *path, char *file, char *record, int *new
 /* The differences window: the lines of the newest version the working file changes. */
 int VsipDiff(Session *s, void *window, const char *path, BOOL isFile)
 {
-    NEEDS_SESSION(s);
+    NEEDS_SERVER(s);
     char file[4096], record[4200];
     int version, code = versioned_record(path, file, record, &version);
     if (code != cmdStat_OK)
@@ -812,7 +817,7 @@ int VsipDiff(Session *s, void *window, const char *path, BOOL isFile)
 /* The annotation window: each line of the newest version with the version that last changed it. */
 int VsipAnnotate(Session *s, void *window, const char *path)
 {
-    NEEDS_SESSION(s);
+    NEEDS_SERVER(s);
     char file[4096], record[4200];
     int newest, code = versioned_record(path, file, record, &newest);
     if (code != cmdStat_OK)
@@ -866,11 +871,12 @@ static int hunks(const Lines *a, const Lines *b, Hunk **out)
 /*
  * Merges the newest version into the working file: the lines the server changed since the
  * working file's base version come in where the working file did not change them; where both
- * changed the same lines, the working file's stay and the conflict is printed.
+ * changed the same lines, the working file's stay, the conflict is printed and the answer is a
+ * conflict warning.
  */
 int VsipMerge(Session *s, void *window, const char *path)
 {
-    NEEDS_SESSION(s);
+    NEEDS_SERVER(s);
     char file[4096], record[4200];
     int newest, code = versioned_record(path, file, record, &newest);
     if (code != cmdStat_OK)
@@ -921,23 +927,24 @@ int VsipMerge(Session *s, void *window, const char *path)
     free_lines(&original);
     free_lines(&theirs);
     free_lines(&ours);
-    return cmdStat_OK;
+    return conflicts ? cmdStat_MergeConflictWarning : cmdStat_OK;
 }
 
-/* Labels the newest version of each file: with the settings' label, else the file's name. */
+/* Labels the newest version of each file with the settings' label; without one, the label
+   window was cancelled. */
 int VsipLabel(Session *s, void *window, int n, const char **files)
 {
-    NEEDS_SESSION(s);
+    NEEDS_SERVER(s);
     char file[4096], record[4200], path[4300], label[256], line[512];
     int result = cmdStat_OK;
+    if (!*server_setting("label", "", label, sizeof label))
+        return cmdStat_OperationCancelled;
     for (int i = 0; i < n; i++) {
         unix_path(files[i], file, sizeof file);
         if (!server_record(file, record, sizeof record) || record_version(record) == 0) {
             result = cmdStat_SCM_FileNotFound;
             continue;
         }
-        const char *name = strrchr(file, '/') ? strrchr(file, '/') + 1 : file;
-        server_setting("label", name, label, sizeof label);
         snprintf(path, sizeof path, "%s/labels", record);
         FILE *f = fopen(path, "a+");
         rewind(f);
@@ -959,7 +966,7 @@ int VsipLabel(Session *s, void *window, int n, const char **files)
 /* The properties window: the file's server record. */
 int VsipProperties(Session *s, void *window, const char *path, BOOL isFile)
 {
-    NEEDS_SESSION(s);
+    NEEDS_SERVER(s);
     char file[4096], dir[4096], record[4200], branch[1024], repo[2048], owner[256];
     Workflow w;
     unix_path(path, file, sizeof file);
@@ -996,7 +1003,7 @@ static void visit_pending(const char *record, void *arg)
 /* The changelist window: the user's pending changes, the files checked out to the user. */
 int VsipChangelist(Session *s, void *window)
 {
-    NEEDS_SESSION(s);
+    NEEDS_SERVER(s);
     char repo[4200];
     snprintf(repo, sizeof repo, "%s/repo", server_root());
     say("pending changes of %s:", s->user);
@@ -1006,7 +1013,7 @@ int VsipChangelist(Session *s, void *window)
 
 int VsipChangelist2(Session *s, void *window, char *changesWereMade)
 {
-    NEEDS_SESSION(s);
+    NEEDS_SERVER(s);
     *changesWereMade = 0;
     return VsipChangelist(s, window);
 }
@@ -1027,7 +1034,7 @@ int VsipAttachToTTPro(Session *s, void *window, int n, const char **files)
 
 int VsipShowInSurround(Session *s, const char *path)
 {
-    NEEDS_SESSION(s);
+    NEEDS_SERVER(s);
     char file[4096], record[4200];
     unix_path(path, file, sizeof file);
     if (!server_record(file, record, sizeof record))
@@ -1091,7 +1098,7 @@ static int fetch(const char *branch, const char *repo, const char *folder)
 /* The repository browser is not rebuilt: the settings name the repository and the folder. */
 int VsipOpenFromSCC(Session *s, void *window, char *name, char *branch)
 {
-    NEEDS_SESSION(s);
+    NEEDS_SERVER(s);
     char repo[1024], folder[4096], local[4096], mainline[256];
     if (!*server_setting("open_repository", "", repo, sizeof repo) || !*server_setting("open_folder", "", local, sizeof local))
         return cmdStat_OperationCancelled;
@@ -1105,7 +1112,7 @@ int VsipOpenFromSCC(Session *s, void *window, char *name, char *branch)
 
 int VsipCreateDirectoryForProject(Session *s, const char *branch, const char *repo, const char *path)
 {
-    NEEDS_SESSION(s);
+    NEEDS_SERVER(s);
     char folder[4096];
     unix_path(path, folder, sizeof folder);
     return fetch(branch, repo, folder);
@@ -1114,7 +1121,7 @@ int VsipCreateDirectoryForProject(Session *s, const char *branch, const char *re
 /* The branch and repository browser: the settings' choice, else the folder's binding. */
 int VsipSelectBranchRepository(Session *s, void *window, const char *path, char *branch, char *repo, BOOL showNew)
 {
-    NEEDS_SESSION(s);
+    NEEDS_SERVER(s);
     char file[4096], dir[4096];
     unix_path(path, file, sizeof file);
     parent_dir(file, dir, sizeof dir);
