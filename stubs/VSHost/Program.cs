@@ -336,15 +336,15 @@ namespace VSHost
             if (!int.TryParse(name, out id))
                 id = Commands[name];
             // Of two commands with one handler, the package shows one at a time.
-            if (!Available(id) && Twins.ContainsKey(id))
-                id = Twins[id];
-            if (!Available(id))
+            int[] candidates = Twins.ContainsKey(id) ? new[] { id, Twins[id] } : new[] { id };
+            int shown = candidates.FirstOrDefault(Available);
+            if (shown == 0)
             {
                 Print("[host] ", name + " is not available for this selection");
                 return;
             }
-            Guid set = CommandSet(id);
-            ((IOleCommandTarget)_package).Exec(ref set, (uint)id, 0, IntPtr.Zero, IntPtr.Zero);
+            Guid set = CommandSet(shown);
+            ((IOleCommandTarget)_package).Exec(ref set, (uint)shown, 0, IntPtr.Zero, IntPtr.Zero);
         }
 
         private static Guid CommandSet(int id)
