@@ -646,6 +646,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
             _listView.CheckBoxes = true;
 
             _listView.SuspendLayout();
+            bool wasVisible = _listView.Visible;
             _listView.Visible = false;
 
             foreach (SSCMVSIPListViewItem item in list)
@@ -654,6 +655,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
             }
 
             _listView.PerformLayout();            
+            _listView.Visible = wasVisible;
             _listView.EndUpdate();
         }
 
