@@ -343,7 +343,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
         [DllImport(VSPACKAGE_DLL)]
         public unsafe extern static int VsipIsMultiCheckoutEnabled(
             void* pContext,
-            bool pbMultiCheckout);
+            [MarshalAs(UnmanagedType.Bool), In, Out] ref bool pbMultiCheckout);
 
         [DllImport(VSPACKAGE_DLL)]
         public unsafe extern static int VsipShowAdvancedDlg(
