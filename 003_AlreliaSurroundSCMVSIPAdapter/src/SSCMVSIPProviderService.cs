@@ -705,7 +705,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 						}
 					}
 				}
-				else if (fRemoved == 1)
+				if (fRemoved == 1)
 				{
 					// For a removed project, files are read before the cache entry is dropped,
 					// because the refresh still needs the file list.
@@ -1330,8 +1330,8 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 							List<string> files = new List<string>();
 							// All documents in the call are gathered, so one controlled file
 							// triggers checkout of the whole batch. The result written to
-							// pdwQSResult is overwritten by each later file, so the last file's
-							// outcome wins.
+							// pdwQSResult is overwritten by each later controlled file, so the
+							// last controlled file's outcome wins.
 							foreach (string file in rgpszMkDocuments)
 							{
 								files.Add(file);
@@ -1463,7 +1463,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                             System.IO.File.SetAttributes(rgpszMkDocuments[i], System.IO.FileAttributes.Normal);
                         }
                         
-                        pdwQSResult = (uint)tagVSQuerySaveResult.QSR_SaveOK;
+                        pdwQSResult |= (uint)tagVSQuerySaveResult.QSR_SaveOK;
 						break;
 					}
 				}
@@ -1624,9 +1624,8 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 							{
 								if (_bulkOperation_PromptResult.Equals((int)SSCMButtonID2.Cancel))
 									pSummaryResult[0] = VSQUERYREMOVEFILERESULTS.VSQUERYREMOVEFILERESULTS_RemoveNotOK;
-								// Refused files are still queued for the later back-end remove,
-								// even though removal from the project is marked not OK.
-								filesToQuery.Add(rgpszMkDocuments[i]);
+								// Refused files are not queued for the later back-end remove,
+								// and removal from the project is marked not OK.
 								rgResults[i] = VSQUERYREMOVEFILERESULTS.VSQUERYREMOVEFILERESULTS_RemoveNotOK;
 							}
 							else
@@ -1677,6 +1676,9 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 						}
 					}
 				}
+
+				// Outside a batch no after-remove event may follow a refusal, so the answer is not kept.
+				if (!_bulkOperation_IsAllowed) _bulkOperation_PromptResult = -1;
 
 				// Files queued for the same hierarchy in earlier calls are merged. The list is
 				// later consumed by OnAfterRemoveFiles or HandsOnFiles.
