@@ -67,7 +67,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 				List<string> InfoPathsToRefresh = null;
 				System.Collections.Generic.IList<VSITEMSELECTION> NodesToRefresh = null;
 
-				if (e.Result != null)
+				if (e.Error == null && e.Result != null)
 				{
 					List<Object> result = (List<Object>)e.Result;
 					InfoPathsToRefresh = result[0] as List<string>;
