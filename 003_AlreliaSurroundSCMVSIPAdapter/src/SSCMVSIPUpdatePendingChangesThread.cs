@@ -111,6 +111,8 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                     _pendingWindow.Invoke(new MarkPendingChangesToolWindowDoneUpdatingAsync(DoMarkPendingChangesToolWindowDoneUpdatingAsync));
                 }
             }
+
+            _running = false;
         }
 
         /// <summary>
@@ -897,8 +899,8 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
             //for each project update the slm/ssp files as before and add to the rootNode if there is a node
             int updateProgress = 0;
-            // rootAdded and aRootAvailable are declared once for all projects in this method, not
-            // per project as in a partial refresh.
+            // aRootAvailable is declared once for all projects in this method; rootAdded is reset
+            // for each project, as in a partial refresh.
             bool rootAdded = false;
             bool aRootAvailable = false;
             List<SSCMVSIPNode> checkedInNodes = new List<SSCMVSIPNode>();
@@ -919,6 +921,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                 }
 
                 string projectRelativeRoot = _provider.DetermineRelativeProjectRoot(project);
+                rootAdded = false;
 
                 List<SSCMVSIPNode> nodes = new List<SSCMVSIPNode>();
                 SSCMVSIPNode node = new SSCMVSIPNode("");
