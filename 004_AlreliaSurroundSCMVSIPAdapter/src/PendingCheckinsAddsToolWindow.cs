@@ -280,12 +280,11 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
             foreach (SSCMVSIPNode childNode in root.Nodes)
             {
-                // Depth-first; the first matching subtree wins. Each recursive call resets
-                // duplicate to false, so after the loop it reflects only the last subtree
-                // searched.
+                // Depth-first; the first matching subtree wins. The search also stops at the
+                // first subtree that reports a duplicate.
                 parentNode = FindTargetParentNode(childNode, node, out duplicate);
 
-                if (parentNode != null)
+                if (parentNode != null || duplicate)
                     return parentNode;
             }
 
@@ -337,7 +336,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
                 SSCMVSIPNode parentNode = FindTargetParentNode(this, newNode, out duplicate);
 
-                if (parentNode == null)
+                if (parentNode == null && duplicate == false)
                 {
                     return false;
                 }
