@@ -154,7 +154,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter {
 			solutionNode.IsChecked = true;
 
 			SSCMVSIPControlStatus status = SolutionCache.GetControlStatusForFile(solutionDirectory);
-			if (isSolutionSelected) {
+			if (IsSolutionSelected) {
 				// The solution file is listed only when its status fits the command. Check-in
 				// needs anything but controlled, check-out needs anything but checked out, get
 				// needs anything but uncontrolled, and undo needs checked out.
@@ -173,7 +173,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter {
 						// The solution icon was the first image added, so at this point Count - 1
 						// is 0.
 						solutionFileItem.ImageIndex = itemImageList.Images.Count - 1;
-						solutionFileItem.Project = solution as IVsHierarchy;
+						solutionFileItem.Project = Solution as IVsHierarchy;
 
 						// add change descriptionn
 						ListViewItem.ListViewSubItem subitemChangeDesc = new ListViewItem.ListViewSubItem();
@@ -270,7 +270,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter {
 			// file needs it.
 			bool doneSetupOfIgnoredFilesSession = false;
 
-			foreach (IVsHierarchy projectK in nodes.Keys) {
+			foreach (IVsHierarchy projectK in Nodes.Keys) {
 				// Reset for each project, so a root-only project node is attached directly for
 				// this project only.
 				createdSolutionNode = false;
@@ -294,7 +294,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter {
 				object pIntSccProjectName = null;
 				object pRenderedIcon = null;
 
-				List<VSITEMSELECTION> vsItemSelections = nodes[projectK] as List<VSITEMSELECTION>;
+				List<VSITEMSELECTION> vsItemSelections = Nodes[projectK] as List<VSITEMSELECTION>;
 
 				bool hasRootType = false;
 				// Stops at the first root selection, since one is enough to set the flag.
@@ -336,7 +336,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter {
 								// solution or the project root is selected, or when lazy locking
 								// is off. A root item that would be hidden is kept only as a node
 								// without a file row.
-								if ((isSolutionSelected || hasRootType || !SolutionCache.AllowLazyLocking) &&
+								if ((IsSolutionSelected || hasRootType || !SolutionCache.AllowLazyLocking) &&
 									currentControlStatus == SSCMVSIPControlStatus.scsControlled &&
 									(!SolutionCache.AllowLazyLocking || ((currentFileStatus & SSCMVSIPFileStatus.VSIP_STATUS_MODIFIED) == 0))
 									) {
@@ -533,6 +533,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter {
 									finalNode.Text = currentItemName;
 									finalNode.Path = currentItemPath;
 									finalNode.Type = SSCMVSIPNode.NodeType.Leaf;
+									finalNode.Property = NodeProperty.Add;
 
 									// add check boxes
 									switch (DialogType) {
@@ -563,7 +564,6 @@ namespace Alrelia.SurroundSCM.VSIPAdapter {
 
 									finalNode.Text3 = currentItemPath;
 									finalNode.Text4 = fInfo.LastWriteTime.ToString();
-									finalNode.Property = NodeProperty.Add;
 
 									try {
 										if ((int)pIntSccProjectName < itemImageList.Images.Count) {
@@ -673,6 +673,8 @@ namespace Alrelia.SurroundSCM.VSIPAdapter {
 			}
 
 			// Display ListView
+			_listView.Visible = _toolstripButtonShowFlatView.Checked;
+			_listView.ResumeLayout(false);
 			_listView.PerformLayout();
 			_listView.EndUpdate();
 		}
