@@ -33,6 +33,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
             lock (_queue)
             {
+                if (_stopped) return default(T);
                 // A loop, not an if, because a wakeup can find the queue already emptied by
                 // another consumer.
                 while (_queue.Count == 0)
