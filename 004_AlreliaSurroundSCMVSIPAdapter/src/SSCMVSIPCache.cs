@@ -261,10 +261,10 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
                     // no need to query the web status since that information is already in binding.
                     IVsSccProject2 pSccProj2 = pHier as IVsSccProject2;
-                    pSccProj2.SetSccLocation(objProject.ProjectName, "", "", this._providerService.Provider.ProviderName);
 
                     if (pSccProj2 != null)
                     {
+                        pSccProj2.SetSccLocation(objProject.ProjectName, "", "", this._providerService.Provider.ProviderName);
                         IList<string> rgProjFiles = _providerService.Provider.GetProjectFiles(pSccProj2);
                         foreach (string sFile in rgProjFiles)
                         {
@@ -3618,9 +3618,9 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                     SetStatusToCachedObject(objProject, SSCMVSIPFileStatus.VSIP_STATUS_CONTROLLED, sLocalFile);
 
                     IVsSccProject2 pSccProj2 = pHier as IVsSccProject2;
-                    pSccProj2.SetSccLocation(objProject.ProjectName, "", "", this._providerService.Provider.ProviderName);
                     if (pSccProj2 != null)
                     {
+                        pSccProj2.SetSccLocation(objProject.ProjectName, "", "", this._providerService.Provider.ProviderName);
                         IList<string> rgProjFiles = _providerService.Provider.GetProjectFiles(pSccProj2);
                         foreach (string sFile in rgProjFiles)
                         {
