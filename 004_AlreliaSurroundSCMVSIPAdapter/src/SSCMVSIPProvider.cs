@@ -3117,7 +3117,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
             {
                 string temp = GetDirectoryFromFilePathString(files[0]);
                 strBase = temp;
-                for (int i = 1; i < files.Count - 1; i++)
+                for (int i = 1; i < files.Count; i++)
                 {
                     // foreach pair
                     strBase = GetNewBasePath(strBase, files[i]);
@@ -3141,7 +3141,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                     {
                         string dir = GetDirectoryFromFilePathString(projFiles[0]);
                         string strBase = dir;
-                        for (int i = 1; i < projFiles.Count - 1; i++)
+                        for (int i = 1; i < projFiles.Count; i++)
                         {
                             // foreach pair
                             strBase = GetNewBasePath(strBase, projFiles[i]);
