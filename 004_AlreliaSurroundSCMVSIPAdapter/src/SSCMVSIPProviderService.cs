@@ -782,7 +782,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 						}
 					}
 				}
-				else if (fRemoved == 1)
+				if (fRemoved == 1)
 				{
 					// Remove from cache
 					List<string> projFiles = _provider.GetProjectFiles(projectHier as IVsSccProject2) as List<string>;
@@ -1502,7 +1502,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 									System.IO.File.SetAttributes(rgpszMkDocuments[i], System.IO.FileAttributes.Normal);
 								}
 							}
-							pdwQSResult = ((uint)tagVSQuerySaveResult.QSR_SaveOK);
+							pdwQSResult |= ((uint)tagVSQuerySaveResult.QSR_SaveOK);
 							break;
 						case SSCMVSIPControlStatus.scsCheckedOut:
 							if (exists)
@@ -1512,7 +1512,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 									System.IO.File.SetAttributes(rgpszMkDocuments[i], System.IO.FileAttributes.Normal);
 								}
 							}
-							pdwQSResult = ((uint)tagVSQuerySaveResult.QSR_SaveOK);
+							pdwQSResult |= ((uint)tagVSQuerySaveResult.QSR_SaveOK);
 							break;
 						default:
 							break;
@@ -1708,7 +1708,6 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 									{
 										pSummaryResult[0] = VSQUERYREMOVEFILERESULTS.VSQUERYREMOVEFILERESULTS_RemoveNotOK;
 									}
-									filesToDelete.Add(rgpszMkDocuments[i]);
 									// Unlike the other writes, this one does not check rgResults
 									// for null.
 									rgResults[i] = VSQUERYREMOVEFILERESULTS.VSQUERYREMOVEFILERESULTS_RemoveNotOK;
@@ -1759,6 +1758,9 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 							}
 						}
 					}
+					// Outside a batch no after-remove event may follow a refusal, so the answer is not kept.
+					if (!_bulkOperation_IsAllowed) _bulkOperation_PromptResult = -1;
+
 					// Files confirmed in earlier calls for the same project are merged with this
 					// call's files, so none are lost before the flush.
 					if (_bulkOperation_RemoveFiles.Contains(projectHier))
