@@ -1010,8 +1010,8 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 			masterNodes.Add(initial);
 
 			int count = 0;
-			// Declared outside the project loop and never reset, so once the first project's root
-			// node is added, later projects do not reach the add in the file loop.
+			// Declared outside the project loop and reset for each project, so a project without a
+			// root item still has its node added in the file loop.
 			bool addEntriesUnder = false;
 			bool addAllNodes = false;
 
@@ -1038,6 +1038,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 				{
 					// begin acquiring files - get the item id's
 					string projectRoot = _provider.DetermineRelativeProjectRoot(project);
+					addEntriesUnder = false;
 
 					SSCMVSIPNode projectNode = new SSCMVSIPNode("");
 
@@ -1439,6 +1440,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 			_pendingWindow.UpdatingTreeView = false;
 
 			_provider.MarkPendingChangesToolWindowDoneUpdating();
+			_running = false;
 			base.OnRunWorkerCompleted(e);
 		}
 
