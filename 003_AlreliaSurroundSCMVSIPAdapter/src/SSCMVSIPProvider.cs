@@ -3158,7 +3158,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 				commonRoot = firstFilePath;
 
 				// find base project root path
-				for (int i = 1; i < files.Count - 1; i++)
+				for (int i = 1; i < files.Count; i++)
 				{
 					commonRoot = GetNewBasePath(commonRoot, files[i]);
 				}
@@ -3189,7 +3189,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 					string projectPath = firstFilePath;
 
 					// find base project root path
-					for (int i = 1; i < files.Count - 1; i++)
+					for (int i = 1; i < files.Count; i++)
 					{
 						projectPath = GetNewBasePath(projectPath, files[i]);
 					}
