@@ -206,10 +206,9 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
                 foreach (SSCMVSIPNode child in root.Nodes)
                 {
-                    // duplicate is overwritten by each child's search, so it reports only the last
-                    // branch searched.
+                    // The search stops at the first branch that finds the folder or a duplicate.
                     foundNode = FindTargetParentNode(child, node, out duplicate);
-                    if (foundNode != null)
+                    if (foundNode != null || duplicate)
                         return foundNode;
                 }
             }
@@ -260,7 +259,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
             {
                 bool duplicate = false;
                 SSCMVSIPNode parentNode = FindTargetParentNode(this, newNode, out duplicate);
-                if (parentNode == null)
+                if (parentNode == null && !duplicate)
                     return false;
 
                 if (!duplicate)
