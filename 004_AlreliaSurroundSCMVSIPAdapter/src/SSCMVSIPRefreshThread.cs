@@ -81,7 +81,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                 List<string> listToRefresh = null;
                 IList<VSITEMSELECTION> vnodesToRefresh = null;
 
-                if (e.Result != null)
+                if (e.Error == null && e.Result != null)
                 {
                     List<object> refreshInfo = (List<object>) e.Result;
                     listToRefresh = refreshInfo[0] as List<string>;
