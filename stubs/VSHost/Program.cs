@@ -424,7 +424,7 @@ namespace VSHost
                     VSQUERYREMOVEFILERESULTS[] removeResults = { VSQUERYREMOVEFILERESULTS.VSQUERYREMOVEFILERESULTS_RemoveOK };
                     foreach (IVsTrackProjectDocumentsEvents2 sink in _documents.Sinks)
                         Call("OnQueryRemoveFiles", () => sink.OnQueryRemoveFiles(project.As<IVsProject>(), 1, documents, new[] { VSQUERYREMOVEFILEFLAGS.VSQUERYREMOVEFILEFLAGS_NoFlags }, removeSummary, removeResults));
-                    if (removeSummary[0] != VSQUERYREMOVEFILERESULTS.VSQUERYREMOVEFILERESULTS_RemoveOK)
+                    if (removeSummary[0] != VSQUERYREMOVEFILERESULTS.VSQUERYREMOVEFILERESULTS_RemoveOK || removeResults[0] != VSQUERYREMOVEFILERESULTS.VSQUERYREMOVEFILERESULTS_RemoveOK)
                     {
                         Print("[editor] ", "remove " + items[0] + ": refused");
                         break;
