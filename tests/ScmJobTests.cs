@@ -113,6 +113,18 @@ namespace Tests
         }
 
         [Fact]
+        public void CheckInListsACheckedOutFileMissingOnDiskAsNotAvailable()
+        {
+            Demo demo = Demo.Added();
+            demo.Run("ExecCheckOut", "App/a.cs");
+            File.Delete(demo.FilePath("App/a.cs"));
+
+            string output = demo.Run("--answer=Cancel", "ExecCheckIn", "App");
+
+            Assert.Contains("a.cs  File not available", output);
+        }
+
+        [Fact]
         public void UndoCheckOutPutsBackTheNewestVersion()
         {
             Demo demo = Demo.Added();
@@ -143,6 +155,18 @@ namespace Tests
 
             Assert.True(File.Exists(demo.Record("App/c.cs/1")));
             Assert.False(Directory.Exists(demo.Record("App/a.cs")));
+            Assert.False(Directory.Exists(demo.Record("App/b.cs")));
+        }
+
+        [Fact]
+        public void RemoveAnsweredNoKeepsTheFileAndTheNextRemoveAsksAgain()
+        {
+            Demo demo = Demo.Added();
+            string output = demo.Run("--answer=No", "remove", "App/a.cs", "--answer=Yes", "remove", "App/b.cs");
+
+            Assert.Contains("[editor] remove App/a.cs: refused", output);
+            Assert.Contains("[editor] removed App/b.cs", output);
+            Assert.True(Directory.Exists(demo.Record("App/a.cs")));
             Assert.False(Directory.Exists(demo.Record("App/b.cs")));
         }
 
