@@ -1696,15 +1696,15 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 							{
 								// A Yes All answer from an earlier call carries over, so later
 								// files are queued with no further prompt.
-								if (_bulkOperation_PromptResult.Equals(2))
+								if (_bulkOperation_PromptResult.Equals((int)SSCMButtonID2.YesAll))
 								{
 									//YesAll
 									filesToDelete.Add(rgpszMkDocuments[i]);
 								}
-								else if (_bulkOperation_PromptResult.Equals(4) || _bulkOperation_PromptResult.Equals(5))
+								else if (_bulkOperation_PromptResult.Equals((int)SSCMButtonID2.No) || _bulkOperation_PromptResult.Equals((int)SSCMButtonID2.Cancel))
 								{
 									//Cancel or Cancel Remove All
-									if (_bulkOperation_PromptResult.Equals(5))
+									if (_bulkOperation_PromptResult.Equals((int)SSCMButtonID2.Cancel))
 									{
 										pSummaryResult[0] = VSQUERYREMOVEFILERESULTS.VSQUERYREMOVEFILERESULTS_RemoveNotOK;
 									}
@@ -1729,13 +1729,13 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 										SSCMVSIPErrorWarningDialog dlg = new SSCMVSIPErrorWarningDialog(String.Format(CultureInfo.CurrentUICulture, msg, rgpszMkDocuments[i]), SSCMButtonGroup.YesNo, SSCMMessageIcon.Warning);
 										_bulkOperation_PromptResult = (int)dlg.ShowMessageBox();
 									}
-									if ((_bulkOperation_PromptResult.Equals(1)) || (_bulkOperation_PromptResult.Equals(2)))
+									if ((_bulkOperation_PromptResult.Equals((int)SSCMButtonID2.Yes)) || (_bulkOperation_PromptResult.Equals((int)SSCMButtonID2.YesAll)))
 									{
 										filesToDelete.Add(rgpszMkDocuments[i]);
 									}
 									else
 									{
-										if (_bulkOperation_PromptResult.Equals(5))
+										if (_bulkOperation_PromptResult.Equals((int)SSCMButtonID2.Cancel))
 										{
 											pSummaryResult[0] = VSQUERYREMOVEFILERESULTS.VSQUERYREMOVEFILERESULTS_RemoveNotOK;
 										}
@@ -1744,7 +1744,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 											rgResults[i] = VSQUERYREMOVEFILERESULTS.VSQUERYREMOVEFILERESULTS_RemoveNotOK;
 											// Cancel marks every remaining file as refused and
 											// stops prompting for this call.
-											if (_bulkOperation_PromptResult.Equals(4) || _bulkOperation_PromptResult.Equals(5))
+											if (_bulkOperation_PromptResult.Equals((int)SSCMButtonID2.No) || _bulkOperation_PromptResult.Equals((int)SSCMButtonID2.Cancel))
 											{
 												for (int j = i+1; j < cFiles; ++j)
 												{
