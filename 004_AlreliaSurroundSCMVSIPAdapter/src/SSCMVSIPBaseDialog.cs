@@ -577,7 +577,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter {
 									listViewItem.TwinNode = finalNode;
 									finalNode.TwinItem = listViewItem;
 
-									if ((int)finalNode.Property == (int)NodeProperty.CheckedOut && !fInfo.Exists) {
+									if (finalNode.Property == NodeProperty.CheckedOut && !fInfo.Exists) {
 										finalNode.Text2 = "File not available";
 										subitemChangeDesc.Text = "File not available";
 										finalNode.Text4 = "";

@@ -904,7 +904,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 								VSITEMSELECTION vse;
 								// The dialog is seeded with every project root, unlike the
 								// project-close path, which seeds it from the file list.
-								vse.itemid = (uint)VSConstants.VSITEMID_ROOT;
+								vse.itemid = VSConstants.VSITEMID_ROOT;
 								vse.pHier = proj;
 								nodes.Add(vse);
 							}
@@ -2459,14 +2459,14 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 			foreach (IVsHierarchy hier in hashUncontrolledProjects.Keys)
 			{
 				VSITEMSELECTION vse;
-				vse.itemid = (uint)VSConstants.VSITEMID_ROOT;
+				vse.itemid = VSConstants.VSITEMID_ROOT;
 				vse.pHier = hier;
 				addedNodes.Add(vse);
 			}
 			if (addSolutionToSourceControl)
 			{
 				VSITEMSELECTION vse;
-				vse.itemid = (uint)VSConstants.VSITEMID_ROOT;
+				vse.itemid = VSConstants.VSITEMID_ROOT;
 				// A null hierarchy stands for the solution node in the glyph refresh.
 				vse.pHier = null;
 				addedNodes.Add(vse);

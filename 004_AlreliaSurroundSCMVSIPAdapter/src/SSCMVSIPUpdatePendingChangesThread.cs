@@ -517,7 +517,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 						IList<string> files = _provider.GetNodeFiles(project, items[index]);
 						// The project root item is always examined, even without files, because
 						// its first file is the project file and decides nodeNeedsToBeRemoved.
-						if (files.Count > 0 || items[index] == (uint)VSConstants.VSITEMID_ROOT)
+						if (files.Count > 0 || items[index] == VSConstants.VSITEMID_ROOT)
 						{
 							// track the file status & control
 							SSCMVSIPControlStatus status = SSCMVSIPControlStatus.scsUncontrolled;
@@ -540,7 +540,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 									// For non-root items the file is dropped at once; for the root
 									// item the project file is kept in the list and only the flag
 									// is set.
-									if (items[index] != (uint)VSConstants.VSITEMID_ROOT)
+									if (items[index] != VSConstants.VSITEMID_ROOT)
 									{
 										files.RemoveAt(fileIndex);
 										continue;
@@ -570,7 +570,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 							if (files.Count > 0)
 							{
 								// set the item image
-								if ((items[index] == (uint)VSConstants.VSITEMID_ROOT) &&
+								if ((items[index] == VSConstants.VSITEMID_ROOT) &&
 									project.GetProperty(items[index], (int)__VSHPROPID.VSHPROPID_IconImgList, out iconHandle) == VSConstants.S_OK)
 								{
 									// we found the standard image, use it and save its id
@@ -598,7 +598,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 										iconIndexObject = ((int)iconIndexObject) + tmpListViewIconIndex;
 								}
 
-								if (items[index] == (uint)VSConstants.VSITEMID_ROOT)
+								if (items[index] == VSConstants.VSITEMID_ROOT)
 								{
 									object rootName = null;
 									if (project.GetProperty(items[index], (int)__VSHPROPID.VSHPROPID_Name, out rootName) == VSConstants.S_OK)
@@ -1060,7 +1060,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
 						// get the files
 						IList<string> files = _provider.GetNodeFiles(project, items[index]);
-						if (files.Count > 0 || items[index] == (uint)VSConstants.VSITEMID_ROOT)
+						if (files.Count > 0 || items[index] == VSConstants.VSITEMID_ROOT)
 						{
 							// track the file status & control
 							SSCMVSIPControlStatus status = SSCMVSIPControlStatus.scsUncontrolled;
@@ -1080,7 +1080,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 								// will be unchanged in Bug#9069.
 								if (status == SSCMVSIPControlStatus.scsControlled && (!_solutionCache.AllowLazyLocking || ((fileStatus & SSCMVSIPFileStatus.VSIP_STATUS_MODIFIED) == 0)))
 								{
-									if (items[index] != (uint)VSConstants.VSITEMID_ROOT)
+									if (items[index] != VSConstants.VSITEMID_ROOT)
 									{
 										files.RemoveAt(fileIndex);
 										continue;
@@ -1107,7 +1107,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 							if (files.Count > 0)
 							{
 								// set the item image
-								if ((items[index] == (uint)VSConstants.VSITEMID_ROOT) &&
+								if ((items[index] == VSConstants.VSITEMID_ROOT) &&
 									project.GetProperty(items[index], (int)__VSHPROPID.VSHPROPID_IconImgList, out iconHandle) == VSConstants.S_OK)
 								{
 									// we found the standard image, use it and save its id
@@ -1140,7 +1140,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 									iconIndexObject = ((int)iconIndexObject) + tmpListViewIconIndex;
 								}
 
-								if (items[index] == (uint)VSConstants.VSITEMID_ROOT)
+								if (items[index] == VSConstants.VSITEMID_ROOT)
 								{
 									object rootName = null;
 									if (project.GetProperty(items[index], (int)__VSHPROPID.VSHPROPID_Name, out rootName) == VSConstants.S_OK)
