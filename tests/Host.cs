@@ -62,6 +62,14 @@ namespace Tests
 
         public string Run(params string[] steps)
         {
+            // Mono opens the X display before the host does anything, and under load that can
+            // fail; nothing has run then, so the run is started again.
+            string output = RunOnce(steps);
+            return output.Contains("Could not open display") ? RunOnce(steps) : output;
+        }
+
+        private string RunOnce(string[] steps)
+        {
             ProcessStartInfo start = new ProcessStartInfo("mono",
                 "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VSHost.exe") + "\" \"" +
                 Path.Combine(Dir, "Demo.sln") + "\"" + (steps.Length > 0 ? " \"" + string.Join("\" \"", steps) + "\"" : ""));
