@@ -425,15 +425,15 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
         /// </summary>
         internal void DoUpdateButtonsEnabled()
         {
-            this.buttonShowFlatView.Enabled = true;
-            this.buttonShowTreeView.Enabled = true;
-
             if (this.InvokeRequired)
             {
                 this.Invoke(new UpdateButtonsEnabled(this.DoUpdateButtonsEnabled));
             }
             else
             {
+                this.buttonShowFlatView.Enabled = true;
+                this.buttonShowTreeView.Enabled = true;
+
                 if (this.buttonShowTreeView.Checked == true)
                 {
                     // With an empty tree model, Differences and Open are left enabled. Their click

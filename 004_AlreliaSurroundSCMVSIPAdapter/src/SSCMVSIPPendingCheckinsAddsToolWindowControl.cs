@@ -383,9 +383,6 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
         /// </summary>
         internal void DoUpdateButtonsEnabled()
         {
-            buttonShowFlatView.Enabled = true;
-            buttonShowTreeView.Enabled = true;
-
             if (this.InvokeRequired)
             {
                 UpdateButtonsEnabled d = new UpdateButtonsEnabled(DoUpdateButtonsEnabled);
@@ -393,6 +390,9 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
             }
             else
             {
+                buttonShowFlatView.Enabled = true;
+                buttonShowTreeView.Enabled = true;
+
                 if (buttonShowTreeView.Checked)
                 {
                     // An empty tree takes the else branch below, which leaves Differences and Open
